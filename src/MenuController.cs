@@ -164,6 +164,7 @@ public class MenuController : MonoBehaviour {
 			m_messageActive = true;
 			ButtonMain.enabled = false;
 			ButtonMain.open = false;
+			MenuClosed();
 		});
 
 		EventManager.instance.AddListener<ScreenshotCaptured>( (evt)=>{

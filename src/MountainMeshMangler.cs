@@ -93,6 +93,7 @@ public class MountainMeshMangler : MonoBehaviour {
   }
 
   void Start() {
+    new TextureQualityHandler(MountainRenderer, "Mountain/").LoadMaterial();
     MaterialProperties.SetMaterialFloat(MountainRenderer, MaterialProperties.SnowClip, 0.0f);
     MaterialProperties.SetMaterialFloat(MountainRenderer, MaterialProperties.MountainColorReveal, 0.0f);
     SetSnowLineProperty(HighestSnowLine);

@@ -1,0 +1,89 @@
+// Part of the stand-in for the Unity engine: UI graphics and their vertex streams (nothing is drawn).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public partial struct UIVertex
+	{
+		public Vector3 position;
+		public Vector3 normal;
+		public Color32 color;
+		public Vector2 uv0;
+
+		public static UIVertex simpleVert = new UIVertex { position = Vector3.zero, normal = Vector3.back, color = new Color32(255, 255, 255, 255), uv0 = Vector2.zero };
+	}
+}
+
+namespace UnityEngine.UI
+{
+	/// <summary>A triangle list built by a Graphic; kept for reading.</summary>
+	public partial class VertexHelper
+	{
+		readonly List<UIVertex> m_vertices = new List<UIVertex>();
+		readonly List<int> m_indices = new List<int>();
+
+		public int currentVertCount { get { return m_vertices.Count; } }
+		public int currentIndexCount { get { return m_indices.Count; } }
+
+		public void Clear()
+		{
+			m_vertices.Clear();
+			m_indices.Clear();
+		}
+
+		public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
+		{
+			int start = m_vertices.Count;
+			m_vertices.AddRange(verts);
+			foreach (var i in indices) m_indices.Add(start + i);
+		}
+
+		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_vertices[i]; }
+	}
+
+	/// <summary>Rebuilt by the player loop (OnPopulateMesh) in each frame it is active, enabled and dirty.</summary>
+	public abstract partial class Graphic : MonoBehaviour
+	{
+		static Material s_defaultMaterial;
+
+		[SerializeField] Color m_Color = Color.white;
+		[SerializeField] Material m_Material;
+		[NonSerialized] internal bool m_dirty = true;
+		[NonSerialized] readonly VertexHelper m_vertexHelper = new VertexHelper();
+
+		/// <summary>What the last rebuild produced.</summary>
+		public VertexHelper vertexHelper { get { return m_vertexHelper; } }
+
+		public Color color { get { return m_Color; } set { m_Color = value; SetVerticesDirty(); } }
+
+		public virtual Material material
+		{
+			get
+			{
+				if (m_Material != null) return m_Material;
+				if (s_defaultMaterial == null) s_defaultMaterial = new Material((Shader)null) { name = "Default UI Material" };
+				return s_defaultMaterial;
+			}
+			set { m_Material = value; SetMaterialDirty(); }
+		}
+		public virtual Material materialForRendering { get { return material; } }
+
+		public virtual void SetVerticesDirty() { m_dirty = true; }
+		public virtual void SetMaterialDirty() { m_dirty = true; }
+
+		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
+
+		internal void Rebuild()
+		{
+			try
+			{
+				OnPopulateMesh(m_vertexHelper);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+		}
+	}
+}
