@@ -41,7 +41,6 @@ public static class Program
 			}
 		}
 
-		InputManager.AttachDevice(new InputDevice());
 		if (s_terrain)
 		{
 			Scene.BuildTerrain();
@@ -81,7 +80,7 @@ public static class Program
 		switch (w[0])
 		{
 			case "run":
-				Advance(Seconds(w[1]));
+				Advance(float.Parse(w[1]));
 				break;
 			case "key":
 				Input.PressKey(Enum.Parse<KeyCode>(w[1], true));
@@ -104,9 +103,11 @@ public static class Program
 					Console.WriteLine("nothing named " + w[1]);
 					break;
 				}
-				Mouse(target, true);
-				Advance(w[0] == "hold" ? Seconds(w[2]) : FrameTime);
-				Mouse(target, false);
+				Input.SetMouseButton(0, true);
+				target.SendMessage("OnMouseDown");
+				Advance(w[0] == "hold" ? float.Parse(w[2]) : FrameTime);
+				Input.SetMouseButton(0, false);
+				target.SendMessage("OnMouseUp");
 				Frame();
 				break;
 			case "show":
@@ -123,11 +124,6 @@ public static class Program
 				Console.WriteLine(Usage);
 				break;
 		}
-	}
-
-	static float Seconds(string text)
-	{
-		return float.Parse(text);
 	}
 
 	/// <summary>
@@ -208,18 +204,12 @@ public static class Program
 	{
 		foreach (SpaceDebris debris in UnityEngine.Object.FindObjectsOfType<SpaceDebris>())
 		{
-			if (debris.info != null && debris.info.name == name && debris.collider != null)
+			if (debris.parentId >= 0 && debris.info.name == name)
 			{
 				return debris.collider.gameObject;
 			}
 		}
 		return GameObject.Find(name);
-	}
-
-	static void Mouse(GameObject target, bool down)
-	{
-		Input.SetMouseButton(0, down);
-		target.SendMessage(down ? "OnMouseDown" : "OnMouseUp");
 	}
 
 	static string YesNo(bool value)
@@ -229,57 +219,35 @@ public static class Program
 
 	static void Show()
 	{
-		MessageUI ui = MessageUI.instance;
-		Console.WriteLine("message: " + (s_message.Length == 0 ? "none" : (ui.isThought ? "thought " : "status ") + Flat(s_message)));
-
-		MenuMain main = UnityEngine.Object.FindObjectOfType<MenuMain>();
-		Saecrets saecrets = UnityEngine.Object.FindObjectOfType<Saecrets>();
-		DevsOnly devsOnly = UnityEngine.Object.FindObjectOfType<DevsOnly>();
+		Console.WriteLine("message: " + (s_message.Length == 0 ? "none" : s_kind + " " + Flat(s_message)));
 		InterfaceItem focused = MenuController.focusedItem;
-		Console.WriteLine("menu: main " + main.state + ", saecrets " + saecrets.state + ", devsonly " + devsOnly.state
-			+ ", focus " + (focused == null ? "none" : focused.button.name));
-
+		Console.WriteLine($"menu: main {UnityEngine.Object.FindObjectOfType<MenuMain>().state}, saecrets {UnityEngine.Object.FindObjectOfType<Saecrets>().state}, "
+			+ $"devsonly {UnityEngine.Object.FindObjectOfType<DevsOnly>().state}, focus {(focused == null ? "none" : focused.button.name)}");
+		Seasons seasons = Seasons.instance;
+		Console.WriteLine($"time: hour {TimeSaver.instance.Hour:0.0}, {seasons.current} {seasons.currentSeasonProgress:0.00}, year {seasons.cycles}");
 		Weather weather = Weather.instance;
-		Console.WriteLine("time: hour " + TimeSaver.instance.Hour.ToString("0.0") + ", " + Seasons.instance.current
-			+ " " + Seasons.instance.currentSeasonProgress.ToString("0.00") + ", year " + Seasons.instance.cycles);
-		Console.WriteLine("weather: rain " + YesNo(weather.isRaining) + ", snow " + YesNo(weather.isSnowing)
-			+ ", fog " + YesNo(weather.isFoggy) + ", clouds " + weather.Clouds.cumulusCoverage.ToString("0.00")
-			+ ", wind " + weather.windVelocity.magnitude.ToString("0.0"));
-
+		Console.WriteLine($"weather: rain {YesNo(weather.isRaining)}, snow {YesNo(weather.isSnowing)}, fog {YesNo(weather.isFoggy)}, "
+			+ $"clouds {weather.Clouds.cumulusCoverage:0.00}, wind {weather.windVelocity.magnitude:0.0}");
+		Console.WriteLine($"sound: rain {YesNo(MountainSound.instance.raining)}, snow {YesNo(MountainSound.instance.snowing)}, playing"
+			+ string.Concat(MountainSound.instance.GetComponentsInChildren<AudioSource>().Where((s) => s.isPlaying).Select((s) => " " + s.name)));
 		MountainMeshMangler mountain = MountainMeshMangler.instance;
-		Console.WriteLine("mountain: generated " + YesNo(mountain.generated) + ", vertices " + mountain.MountainTop.mesh.vertexCount);
+		Console.WriteLine($"mountain: generated {YesNo(mountain.generated)}, vertices {mountain.MountainTop.mesh.vertexCount}");
 		FloraManager flora = FloraManager.instance;
-		Console.WriteLine("flora: trees " + flora.m_totalTrees + ", plants " + flora.m_totalPlants + ", rocks " + flora.m_totalRocks);
-
+		Console.WriteLine($"flora: trees {flora.m_totalTrees}, plants {flora.m_totalPlants}, rocks {flora.m_totalRocks}");
 		SpaceDebris[] debris = UnityEngine.Object.FindObjectsOfType<SpaceDebris>();
-		Console.WriteLine("debris: " + debris.Length + string.Concat(debris.Select((d) => ", " + d.info.name + " "
-			+ Scene.Field(d, "m_deathState").GetValue(d) + (d.parentId == 0 ? " on mountain" : d.parentId > 0 ? " on debris" : " free"))));
-
+		Console.WriteLine("debris: " + debris.Length + string.Concat(debris.Select((d) => $", {d.info.name} {Scene.Field(d, "m_deathState").GetValue(d)} "
+			+ (d.parentId == 0 ? "on mountain" : d.parentId > 0 ? "on debris" : "free"))));
 		Console.WriteLine("menu background: vertices " + UnityEngine.Object.FindObjectOfType<MeshGraphic>().vertexHelper.currentVertCount);
 	}
 
 	static void ShowTerrain()
 	{
 		TerrainData data = Terrain.activeTerrain.terrainData;
-		float[,] heights = data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight);
-		float[] all = heights.Cast<float>().ToArray();
-		Console.WriteLine("heights: " + all.Min().ToString("0.000") + " to " + all.Max().ToString("0.000"));
-
+		float[] heights = data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>().ToArray();
+		Console.WriteLine($"heights: {heights.Min():0.000} to {heights.Max():0.000}");
 		float[,,] splat = data.GetAlphamaps(0, 0, data.alphamapWidth, data.alphamapHeight);
-		int cells = splat.GetLength(0) * splat.GetLength(1);
-		string weights = "";
-		for (int t = 0; t < splat.GetLength(2); t++)
-		{
-			float sum = 0;
-			for (int y = 0; y < splat.GetLength(0); y++)
-			{
-				for (int x = 0; x < splat.GetLength(1); x++)
-				{
-					sum += splat[y, x, t];
-				}
-			}
-			weights += " " + (sum / cells).ToString("0.000");
-		}
-		Console.WriteLine("splat weights:" + weights);
+		int width = data.alphamapWidth;
+		Console.WriteLine("splat weights:" + string.Concat(Enumerable.Range(0, data.alphamapLayers).Select((t) =>
+			$" {Enumerable.Range(0, width * data.alphamapHeight).Average((i) => splat[i / width, i % width, t]):0.000}")));
 	}
 }

@@ -200,6 +200,7 @@ public class MenuMain : MonoBehaviour {
 
 		m_state = MenuState.Closed;
 		IsClosed = true;
+		IsSaving = false;
 
 		// The first autosave comes after 600 s when loading a save, or after 30 s otherwise.
 		if (SaveGame.IsLoading) {
@@ -356,7 +357,7 @@ public class MenuMain : MonoBehaviour {
 
 		ThoughtsToggle.state = SaveGame.ThinkingAllowed;
 		AudioToggle.state = MainVolume > 0f;
-
+		AutoCameraToggle.state = SaveGame.AutoCamera;
 
 		EventManager.instance.QueueEvent( new MainMenuOpened() );
 	}

@@ -88,7 +88,7 @@ public class SpaceDebrisManager : MonoBehaviour
 
 		// The target is a point of the mountain's base on the far side of the origin, so the piece
 		// never starts farther from the origin than from its target (SpaceDebris dies past that).
-		Bounds b = World.Mountain.MountainRenderer.bounds;
+		Bounds b = World.Mountain.bounds;
 		Vector2 r = Random.insideUnitCircle * Mathf.Min(b.extents.x, b.extents.z);
 		var offset = new Vector3(r.x, 0.0f, r.y);
 		if (Vector3.Dot(offset, dir) > 0.0f)
@@ -195,8 +195,9 @@ public class SpaceDebrisManager : MonoBehaviour
 			Destroy(m_deathPlanet.gameObject);
 			EventManager.instance.QueueEvent(new MountainSaved());
 		}
-		else if (World.Mountain.MountainRenderer.bounds.Contains(sun))
+		else if (Vector3.Dot(m_deathPlanet.target - sun, m_deathPlanet.velocity) < 0.0f)
 		{
+			// The sun has passed its target, the mountain's centre.
 			MessageUI.instance.DisplayStatus(m_deathPlanet.ExtinctionMessage);
 			SaveGame.Delete();
 			LoadingScreen.instance.Restart();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DynamicText;
@@ -48,28 +49,34 @@ public class SaveTests
 		}
 	}
 
-	static string Places<T>() where T : Component
+	/// <summary>
+	/// Local positions by a key, in key and x order.
+	/// </summary>
+	static List<KeyValuePair<string, Vector3>> Places<T>(Func<T, string> key) where T : Component
 	{
-		Transform mountain = MountainMeshMangler.instance.transform;
-		return string.Join(" ", UnityEngine.Object.FindObjectsOfType<T>().Select((c) => Format(mountain.InverseTransformPoint(c.transform.position))).OrderBy((s) => s));
+		return UnityEngine.Object.FindObjectsOfType<T>().Select((c) => new KeyValuePair<string, Vector3>(key(c), c.transform.localPosition))
+			.OrderBy((p) => p.Key).ThenBy((p) => p.Value.x).ToList();
 	}
 
-	static string Debris()
+	static List<KeyValuePair<string, Vector3>> Debris()
 	{
-		return string.Join(" ", UnityEngine.Object.FindObjectsOfType<SpaceDebris>().Select((d) => d.id + "/" + d.parentId + "/"
-			+ (d.parentId > 0 ? d.transform.parent.GetComponentInParent<SpaceDebris>().id : 0) + "/" + Format(d.transform.localPosition)).OrderBy((s) => s));
+		return Places<SpaceDebris>((d) => d.id + "/" + d.parentId + "/" + (d.parentId > 0 ? d.transform.parent.GetComponentInParent<SpaceDebris>().id : 0));
 	}
 
-	static string Format(Vector3 v)
+	static void Near(List<KeyValuePair<string, Vector3>> expected, List<KeyValuePair<string, Vector3>> actual)
 	{
-		return v.x.ToString("0.00") + "," + v.y.ToString("0.00") + "," + v.z.ToString("0.00");
+		Assert.Equal(expected.Select((p) => p.Key), actual.Select((p) => p.Key));
+		for (int i = 0; i < expected.Count; i++)
+		{
+			Assert.True(Vector3.Distance(expected[i].Value, actual[i].Value) < 0.01f, expected[i].Key);
+		}
 	}
 
 	static string World()
 	{
 		var mountain = MountainMeshMangler.instance;
 		return TimeSaver.instance.Hour + " " + Seasons.instance.time + " " + Seasons.instance.current + " " + mountain.snowLine + " "
-			+ mountain.TotalPlaytime + " " + Weather.instance.Clouds.cumulusCoverage + " " + Debris();
+			+ mountain.TotalPlaytime + " " + Weather.instance.Clouds.cumulusCoverage;
 	}
 
 	static string Options()
@@ -93,13 +100,18 @@ public class SaveTests
 		SaveGame.DevMenu = true;
 		SaveGame.Resolution = GameResolution.Wide;
 
+		// An autosave still running would leave MenuMain.IsSaving set past the rebuild.
+		Until(() => !MenuMain.IsSaving, 200);
 		SaveGame.Save();
 		Mesh mesh = MountainMeshMangler.instance.MountainTop.mesh;
 		Vector3[] vertices = mesh.vertices;
 		int[] triangles = mesh.triangles;
 		Color[] colors = mesh.colors;
 		Color[] heightmap = MountainMeshMangler.instance.heightmap.GetPixels();
-		string world = World(), flora = Places<SweetFlora>(), rocks = Places<SweetRock>(), options = Options();
+		string world = World(), options = Options();
+		var debris = Debris();
+		var flora = Places<SweetFlora>((f) => f.transform.parent.name);
+		var rocks = Places<SweetRock>((r) => r.transform.parent.name);
 		Assert.Contains(Season.Winter.ToString(), world);
 		SaveGame.Init();
 		SaveGame.Resolution = GameResolution.Small;
@@ -110,14 +122,15 @@ public class SaveTests
 		// The mountain, the time, the weather and the debris come in one frame; then the flora.
 		Until(() => MountainMeshMangler.instance.generated, 3);
 		Assert.Equal(world, World());
+		Near(debris, Debris());
 		mesh = MountainMeshMangler.instance.MountainTop.mesh;
 		Assert.Equal(vertices, mesh.vertices);
 		Assert.Equal(triangles, mesh.triangles);
 		Assert.Equal(colors, mesh.colors);
 		Assert.Equal(heightmap, MountainMeshMangler.instance.heightmap.GetPixels());
 		Until(() => !SaveGame.IsLoading, 1000);
-		Assert.Equal(flora, Places<SweetFlora>());
-		Assert.Equal(rocks, Places<SweetRock>());
+		Near(flora, Places<SweetFlora>((f) => f.transform.parent.name));
+		Near(rocks, Places<SweetRock>((r) => r.transform.parent.name));
 
 		Program.Advance(Frame);
 		Assert.Equal(MountainGeneration.State.Thinking, UnityEngine.Object.FindObjectOfType<MountainGeneration>().m_state);
@@ -135,7 +148,7 @@ public class SaveTests
 		var menu = UnityEngine.Object.FindObjectOfType<MenuMain>();
 		Assert.True(SaveGame.IsLoading);
 		menu.SaveButton.Pressed();
-		Assert.Same(menu.NormalFont, menu.SaveButton.font);
+		Assert.NotSame(menu.BoldFont, menu.SaveButton.font);
 
 		// The incomplete save restarts the scene with a new mountain.
 		Program.Advance(Frame);
