@@ -2,23 +2,14 @@ using UnityEngine;
 
 /// <summary>
 /// The developers' panel, shown while SaveGame.DevMenu is on (BackQuote switches it): unlock all
-/// plagues, begin an extinction, switch the forcefield. It slides open and closed like MenuMain and
-/// queues DevsOnlyClosed when the close slide ends.
+/// plagues, begin an extinction, switch the forcefield. It queues DevsOnlyClosed when the close slide
+/// ends.
 /// </summary>
-public class DevsOnly : MonoBehaviour
+public class DevsOnly : SlidingPanel
 {
 	public Button UnlockPlaguesButton;
 	public Button ExtinctionButton;
 	public ButtonToggleOption ForcefieldToggle;
-
-	private RectTransform m_transform;
-	private MenuState m_state;
-	private Lerper m_positionLerp = new Lerper(EasingType.ExpoEaseOut);
-
-	public MenuState state
-	{
-		get { return m_state; }
-	}
 
 	public InterfaceItem firstItem
 	{
@@ -30,10 +21,14 @@ public class DevsOnly : MonoBehaviour
 		get { return SaveGame.DevMenu; }
 	}
 
-	void Start()
+	protected override IEvent closedEvent
 	{
-		m_transform = GetComponent<RectTransform>();
-		m_state = MenuState.Closed;
+		get { return new DevsOnlyClosed(); }
+	}
+
+	protected override void Start()
+	{
+		base.Start();
 
 		UnlockPlaguesButton.OnPress += HandleButton;
 		ExtinctionButton.OnPress += HandleButton;
@@ -45,20 +40,13 @@ public class DevsOnly : MonoBehaviour
 		ForcefieldToggle.up = ExtinctionButton.item;
 	}
 
-	public void Open()
+	public override void Open()
 	{
-		m_state = MenuState.Opening;
-		m_positionLerp.Begin(0f, 1f, 0.5f);
+		base.Open();
 		ForcefieldToggle.state = Forcefield.collision.enabled;
 	}
 
-	public void Close()
-	{
-		m_state = MenuState.Closing;
-		m_positionLerp.Begin(m_positionLerp.value, 0f, 0.5f);
-	}
-
-	void Update()
+	protected override void Update()
 	{
 		if (Input.GetKeyDown(KeyCode.BackQuote))
 		{
@@ -66,20 +54,7 @@ public class DevsOnly : MonoBehaviour
 			EventManager.instance.QueueEvent(new DevsOnlyToggled());
 		}
 
-		if (!m_positionLerp.done)
-		{
-			m_positionLerp.UpdateUnscaled();
-			if (m_positionLerp.done && m_state == MenuState.Opening)
-			{
-				m_state = MenuState.Open;
-			}
-			else if (m_positionLerp.done && m_state == MenuState.Closing)
-			{
-				m_state = MenuState.Closed;
-				EventManager.instance.QueueEvent(new DevsOnlyClosed());
-			}
-		}
-		m_transform.anchoredPosition = CoolStuff.Lerp(Vector3.up*m_transform.rect.height, Vector3.zero, m_positionLerp);
+		base.Update();
 	}
 
 	private void HandleButton(Button btn)

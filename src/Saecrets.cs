@@ -2,24 +2,15 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The secret panel: a toggle per unlocked plague, which begins or ends it. It slides open and
-/// closed like MenuMain and queues SaecretsClosed when the close slide ends.
+/// The secret panel: a toggle per unlocked plague, which begins or ends it. It queues SaecretsClosed
+/// when the close slide ends.
 /// </summary>
-public class Saecrets : MonoBehaviour
+public class Saecrets : SlidingPanel
 {
 	/// <summary>
 	/// One per Weather.instance.Plagues, in the same order; those of locked plagues are hidden.
 	/// </summary>
 	public ButtonToggleOption[] PlagueToggles;
-
-	private RectTransform m_transform;
-	private MenuState m_state;
-	private Lerper m_positionLerp = new Lerper(EasingType.ExpoEaseOut);
-
-	public MenuState state
-	{
-		get { return m_state; }
-	}
 
 	public InterfaceItem firstItem { get; private set; }
 
@@ -28,10 +19,14 @@ public class Saecrets : MonoBehaviour
 		get { return Array.Exists(Weather.instance.Plagues, (plague) => plague.unlocked); }
 	}
 
-	void Start()
+	protected override IEvent closedEvent
 	{
-		m_transform = GetComponent<RectTransform>();
-		m_state = MenuState.Closed;
+		get { return new SaecretsClosed(); }
+	}
+
+	protected override void Start()
+	{
+		base.Start();
 		foreach (ButtonToggleOption toggle in PlagueToggles)
 		{
 			toggle.OnPress += HandleToggle;
@@ -41,11 +36,9 @@ public class Saecrets : MonoBehaviour
 	/// <summary>
 	/// Lists the unlocked plagues' toggles top to bottom, each showing whether its plague is on.
 	/// </summary>
-	public void Open()
+	public override void Open()
 	{
-		m_state = MenuState.Opening;
-		m_positionLerp.Begin(0f, 1f, 0.5f);
-
+		base.Open();
 		firstItem = null;
 		InterfaceItem last = null;
 		for (int i = 0; i < PlagueToggles.Length; i++)
@@ -69,30 +62,6 @@ public class Saecrets : MonoBehaviour
 			}
 			last = toggle.item;
 		}
-	}
-
-	public void Close()
-	{
-		m_state = MenuState.Closing;
-		m_positionLerp.Begin(m_positionLerp.value, 0f, 0.5f);
-	}
-
-	void Update()
-	{
-		if (!m_positionLerp.done)
-		{
-			m_positionLerp.UpdateUnscaled();
-			if (m_positionLerp.done && m_state == MenuState.Opening)
-			{
-				m_state = MenuState.Open;
-			}
-			else if (m_positionLerp.done && m_state == MenuState.Closing)
-			{
-				m_state = MenuState.Closed;
-				EventManager.instance.QueueEvent(new SaecretsClosed());
-			}
-		}
-		m_transform.anchoredPosition = CoolStuff.Lerp(Vector3.up*m_transform.rect.height, Vector3.zero, m_positionLerp);
 	}
 
 	private void HandleToggle(Button btn)

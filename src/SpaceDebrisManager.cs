@@ -197,10 +197,11 @@ public class SpaceDebrisManager : MonoBehaviour
 		}
 		else if (Vector3.Dot(m_deathPlanet.target - sun, m_deathPlanet.velocity) < 0.0f)
 		{
-			// The sun has passed its target, the mountain's centre.
+			// The sun has passed its target, the mountain's centre. A new mountain begins once the
+			// message is shown.
 			MessageUI.instance.DisplayStatus(m_deathPlanet.ExtinctionMessage);
+			MessageUI.instance.OnTypingComplete += LoadingScreen.instance.Restart;
 			SaveGame.Delete();
-			LoadingScreen.instance.Restart();
 		}
 		else
 		{
