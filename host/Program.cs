@@ -21,6 +21,8 @@ public static class Program
 	static EventManager s_events;
 	static string s_message = "";
 	static string s_kind;
+	static bool s_rain;
+	static bool s_snow;
 
 	public static int Main(string[] args)
 	{
@@ -151,7 +153,7 @@ public static class Program
 
 	/// <summary>
 	/// After each frame: listens again when the scene was (re)built and prints a message that began
-	/// or ended.
+	/// or ended and a rain or snow sound that started or stopped.
 	/// </summary>
 	static void Watch()
 	{
@@ -183,6 +185,25 @@ public static class Program
 				Console.WriteLine(s_kind + " begins: " + Flat((string)Scene.Field(ui, "m_message").GetValue(ui)));
 			}
 			s_message = text;
+		}
+
+		MountainSound sound = MountainSound.instance;
+		if (sound)
+		{
+			Report("rain", sound.raining, ref s_rain);
+			Report("snow", sound.snowing, ref s_snow);
+		}
+	}
+
+	/// <summary>
+	/// Prints when the rain or snow sound starts or stops.
+	/// </summary>
+	static void Report(string name, bool playing, ref bool was)
+	{
+		if (playing != was)
+		{
+			Console.WriteLine(name + (playing ? " starts" : " stops"));
+			was = playing;
 		}
 	}
 
@@ -223,6 +244,7 @@ public static class Program
 		InterfaceItem focused = MenuController.focusedItem;
 		Console.WriteLine($"menu: main {UnityEngine.Object.FindObjectOfType<MenuMain>().state}, saecrets {UnityEngine.Object.FindObjectOfType<Saecrets>().state}, "
 			+ $"devsonly {UnityEngine.Object.FindObjectOfType<DevsOnly>().state}, focus {(focused == null ? "none" : focused.button.name)}");
+		Console.WriteLine($"options: thoughts {YesNo(SaveGame.ThinkingAllowed)}, auto camera {YesNo(SaveGame.AutoCamera)}, quality {Quality.preset}, resolution {SaveGame.Resolution}");
 		Seasons seasons = Seasons.instance;
 		Console.WriteLine($"time: hour {TimeSaver.instance.Hour:0.0}, {seasons.current} {seasons.currentSeasonProgress:0.00}, year {seasons.cycles}");
 		Weather weather = Weather.instance;

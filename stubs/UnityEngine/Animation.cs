@@ -8,14 +8,11 @@ namespace UnityEngine
 	{
 		public float time, value, inTangent, outTangent;
 
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
+		public Keyframe(float time, float value)
 		{
 			this.time = time;
 			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
+			inTangent = outTangent = 0f;
 		}
 	}
 
@@ -24,29 +21,13 @@ namespace UnityEngine
 	{
 		private Keyframe[] m_keys;
 
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-		public Keyframe[] keys
+		public AnimationCurve(params Keyframe[] keys)
 		{
-			get { return (Keyframe[])m_keys.Clone(); }
-			set
-			{
-				var sorted = (Keyframe[])value.Clone();
-				Array.Sort(sorted, (a, b) => a.time.CompareTo(b.time));
-				m_keys = sorted;
-			}
+			m_keys = (Keyframe[])keys.Clone();
+			Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
 		}
 
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
+		public Keyframe[] keys { get { return (Keyframe[])m_keys.Clone(); } }
 
 		public float Evaluate(float time)
 		{
@@ -121,7 +102,7 @@ namespace UnityEngine
 		/// <summary>Seconds into the clip.</summary>
 		public float time { get; set; }
 		public float length { get { return clip.length; } }
-		public float normalizedTime { get { return time / length; } set { time = value * length; } }
+		public float normalizedTime { set { time = value * length; } }
 	}
 
 	/// <summary>

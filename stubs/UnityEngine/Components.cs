@@ -30,15 +30,7 @@ namespace UnityEngine
 			{
 				var filter = GetComponent<MeshFilter>();
 				var mesh = filter != null ? filter.sharedMesh : null;
-				if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-				Bounds local = mesh.bounds;
-				var box = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-				for (int i = 1; i < 8; i++)
-				{
-					box.Encapsulate(transform.TransformPoint(new Vector3(
-						(i & 1) != 0 ? local.max.x : local.min.x, (i & 2) != 0 ? local.max.y : local.min.y, (i & 4) != 0 ? local.max.z : local.min.z)));
-				}
-				return box;
+				return mesh == null ? new Bounds(transform.position, Vector3.zero) : transform.TransformBounds(mesh.bounds);
 			}
 		}
 
@@ -60,25 +52,13 @@ namespace UnityEngine
 	{
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
-		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public RenderTexture targetTexture { get; set; }
-
-		/// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
-		public static Camera main
-		{
-			get
-			{
-				foreach (var c in FindObjectsOfType<Camera>()) if (c.enabled && c.CompareTag("MainCamera")) return c;
-				return null;
-			}
-		}
 	}
 
 	public partial class Light : Behaviour
 	{
 		public float intensity { get; set; } = 1f;
-		public Color color { get; set; } = Color.white;
 	}
 
 	public partial class Canvas : Behaviour { }

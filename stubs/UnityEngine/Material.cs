@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: materials, property blocks and shader properties (floats are kept, nothing draws).
+// Part of the stand-in for the Unity engine: materials, property blocks and shader properties (nothing draws).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -22,21 +22,15 @@ namespace UnityEngine
 		}
 
 		// Nothing draws, so the globals (and material textures) go nowhere.
-		public static void SetGlobalFloat(int nameID, float value) { }
 		public static void SetGlobalVector(int nameID, Vector4 value) { }
 		public static void SetGlobalColor(int nameID, Color value) { }
 	}
 
 	public partial class Material : Object
 	{
-		private Dictionary<int, float> m_floats = new Dictionary<int, float>();
+		public Material(Shader shader) { }
 
-		public Material(Shader shader) { this.shader = shader; }
-
-		public Shader shader { get; set; }
-
-		public void SetFloat(int nameID, float value) { m_floats[nameID] = value; }
-		public float GetFloat(int nameID) { return m_floats.TryGetValue(nameID, out float v) ? v : 0f; }
+		public void SetFloat(int nameID, float value) { }
 		public void SetTexture(int nameID, Texture value) { }
 	}
 

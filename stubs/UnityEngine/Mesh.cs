@@ -31,7 +31,18 @@ namespace UnityEngine
 			set
 			{
 				m_triangles = Copy(value);
-				RecalculateBounds();
+				if (m_vertices.Length == 0)
+				{
+					m_bounds = new Bounds();
+					return;
+				}
+				Vector3 min = m_vertices[0], max = m_vertices[0];
+				foreach (Vector3 v in m_vertices)
+				{
+					min = Vector3.Min(min, v);
+					max = Vector3.Max(max, v);
+				}
+				m_bounds = new Bounds((min + max) * 0.5f, max - min);
 			}
 		}
 
@@ -52,22 +63,6 @@ namespace UnityEngine
 			colors.Clear();
 			if (m_colors != null)
 				colors.AddRange(m_colors);
-		}
-
-		public void RecalculateBounds()
-		{
-			if (m_vertices.Length == 0)
-			{
-				m_bounds = new Bounds();
-				return;
-			}
-			Vector3 min = m_vertices[0], max = m_vertices[0];
-			foreach (Vector3 v in m_vertices)
-			{
-				min = Vector3.Min(min, v);
-				max = Vector3.Max(max, v);
-			}
-			m_bounds = new Bounds((min + max) * 0.5f, max - min);
 		}
 
 		/// <summary>Each vertex gets the sum of its triangles' face normals weighted by their area.</summary>

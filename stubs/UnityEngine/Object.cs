@@ -11,11 +11,18 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_destroyed;
 		[NonSerialized] string m_name = "";
 
-		public string name { get { return GetName(); } set { SetName(value); } }
-		internal virtual string GetName() { return m_name; }
-		internal virtual void SetName(string value) { m_name = value; }
+		/// <summary>A component's name is its game object's.</summary>
+		public string name
+		{
+			get { return this is Component c ? c.m_gameObject.m_name : m_name; }
+			set
+			{
+				if (this is Component c) c.m_gameObject.m_name = value;
+				else m_name = value;
+			}
+		}
 
-		static bool Alive(Object o) { return !ReferenceEquals(o, null) && !o.m_destroyed; }
+		static bool Alive(Object o) { return o is object && !o.m_destroyed; }
 		public static implicit operator bool(Object o) { return Alive(o); }
 		public static bool operator ==(Object a, Object b)
 		{
@@ -35,24 +42,37 @@ namespace UnityEngine
 
 		/// <summary>Destroyed at the end of the frame.</summary>
 		public static void Destroy(Object obj) { if (obj) PlayerLoop.s_pendingDestroy.Add(obj); }
-		public static void DestroyImmediate(Object obj) { if (obj) obj.DestroyNow(); }
-		internal virtual void DestroyNow() { m_destroyed = true; }
-
-		public static T[] FindObjectsOfType<T>() where T : Object
+		internal virtual void DestroyNow()
 		{
+			m_destroyed = true;
+			s_version++;
+		}
+
+		public static T[] FindObjectsOfType<T>() where T : Object { return (T[])Found<T>().Clone(); }
+		public static T FindObjectOfType<T>() where T : Object
+		{
+			var all = Found<T>();
+			return all.Length > 0 ? all[0] : null;
+		}
+
+		/// <summary>Bumped whenever an object or component comes, goes or changes activity.</summary>
+		internal static int s_version;
+		static readonly Dictionary<Type, KeyValuePair<int, Array>> s_found = new Dictionary<Type, KeyValuePair<int, Array>>();
+
+		/// <summary>What FindObjectsOfType returns, kept until s_version changes (not to be altered).</summary>
+		internal static T[] Found<T>() where T : Object
+		{
+			if (s_found.TryGetValue(typeof(T), out var kept) && kept.Key == s_version) return (T[])kept.Value;
 			var found = new List<T>();
-			foreach (var go in PlayerLoop.s_objects.ToArray())
+			foreach (var go in PlayerLoop.s_objects)
 			{
 				if (go.m_destroyed || !go.activeInHierarchy) continue;
 				if (go is T g) found.Add(g);
 				foreach (var c in go.m_components) if (c is T t) found.Add(t);
 			}
-			return found.ToArray();
-		}
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			var all = FindObjectsOfType<T>();
-			return all.Length > 0 ? all[0] : null;
+			var all = found.ToArray();
+			s_found[typeof(T)] = new KeyValuePair<int, Array>(s_version, all);
+			return all;
 		}
 
 		// Cloning. Fields declared on these classes are bookkeeping and never copied.
@@ -61,15 +81,12 @@ namespace UnityEngine
 
 		static FieldInfo[] CopiedFields(Type type)
 		{
-			lock (s_fields)
-			{
-				if (s_fields.TryGetValue(type, out var fields)) return fields;
-				var list = new List<FieldInfo>();
-				for (var t = type; t != null && !s_engineBases.Contains(t); t = t.BaseType)
-					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)) list.Add(f);
-				return s_fields[type] = list.ToArray();
-			}
+			if (s_fields.TryGetValue(type, out var fields)) return fields;
+			var list = new List<FieldInfo>();
+			for (var t = type; t != null && !s_engineBases.Contains(t); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)) list.Add(f);
+			return s_fields[type] = list.ToArray();
 		}
 
 		/// <summary>Copies the fields of src into dst; arrays and generic collections are copied, and
@@ -158,24 +175,21 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal GameObject m_gameObject;
 		[NonSerialized] internal Messages m_messages;
+		[NonSerialized] internal Action m_update;
 		[NonSerialized] internal bool m_awake, m_on, m_started;
 
 		public GameObject gameObject { get { return m_gameObject; } }
 		public Transform transform { get { return m_gameObject.transform; } }
-		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-		internal override string GetName() { return m_gameObject.name; }
-		internal override void SetName(string value) { m_gameObject.name = value; }
+		public string tag { set { m_gameObject.tag = value; } }
 
-		public bool CompareTag(string tag) { return m_gameObject.tag == tag; }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 
 		internal virtual bool enabledSelf { get { return true; } }
 
-		/// <summary>Runs Awake, OnEnable and OnDisable as the object's activity and enabled state demand.</summary>
+		/// <summary>Runs Awake once the object is active, and notes whether it is on (active and enabled).</summary>
 		internal void Refresh()
 		{
 			if (m_destroyed) return;
@@ -186,23 +200,16 @@ namespace UnityEngine
 			}
 			bool active = m_gameObject.activeInHierarchy;
 			if (!active && this is MonoBehaviour mb) mb.StopAllCoroutines();
-			bool on = active && enabledSelf && !m_destroyed;
-			if (on == m_on) return;
-			m_on = on;
-			Messages.Call(this, on ? m_messages.OnEnable : m_messages.OnDisable);
+			m_on = active && enabledSelf && !m_destroyed;
 		}
 
 		internal override void DestroyNow()
 		{
 			if (m_destroyed) return;
-			if (m_on)
-			{
-				m_on = false;
-				Messages.Call(this, m_messages.OnDisable);
-			}
+			m_on = false;
 			if (this is MonoBehaviour mb) mb.StopAllCoroutines();
 			if (m_awake) Messages.Call(this, m_messages.OnDestroy);
-			m_destroyed = true;
+			base.DestroyNow();
 			if (!(this is Transform)) m_gameObject.m_components.Remove(this);
 		}
 	}
@@ -245,12 +252,7 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_active = true;
 		[NonSerialized] Transform m_transform;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, typeof(Transform)) { }
-		public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0 ? typeof(RectTransform) : typeof(Transform))
-		{
-			foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
-		}
 		internal GameObject(string name, Type transformType)
 		{
 			this.name = name;
@@ -260,7 +262,6 @@ namespace UnityEngine
 
 		public Transform transform { get { return m_transform; } }
 		public string tag { get; set; } = "Untagged";
-		public bool activeSelf { get { return m_active; } }
 		public bool activeInHierarchy
 		{
 			get { return m_active && !m_destroyed && (m_transform.m_parent == null || m_transform.m_parent.m_gameObject.activeInHierarchy); }
@@ -279,8 +280,10 @@ namespace UnityEngine
 		{
 			c.m_gameObject = this;
 			c.m_messages = Messages.For(c.GetType());
+			if (c.m_messages.Update != null) c.m_update = (Action)c.m_messages.Update.CreateDelegate(typeof(Action), c);
 			m_components.Add(c);
 			if (c.m_messages.InLoop) PlayerLoop.s_components.Add(c);
+			s_version++;
 			return c;
 		}
 
@@ -303,6 +306,7 @@ namespace UnityEngine
 				if (t.m_parent != null) t.m_parent.m_children[t.m_parent.m_children.IndexOf(old)] = t;
 				m_components[m_components.IndexOf(old)] = t;
 				old.m_destroyed = true;
+				s_version++;
 				return m_transform = t;
 			}
 			var c = Attach((Component)Activator.CreateInstance(type, true));
@@ -314,12 +318,6 @@ namespace UnityEngine
 		{
 			foreach (var c in m_components) if (c is T t) return t;
 			return default(T);
-		}
-		public T[] GetComponents<T>()
-		{
-			var list = new List<T>();
-			foreach (var c in m_components) if (c is T t) list.Add(t);
-			return list.ToArray();
 		}
 		public T GetComponentInChildren<T>(bool includeInactive = false)
 		{
@@ -365,6 +363,7 @@ namespace UnityEngine
 
 		internal void RefreshTree()
 		{
+			s_version++;
 			foreach (var c in m_components.ToArray()) c.Refresh();
 			foreach (var child in m_transform.m_children.ToArray()) child.m_gameObject.RefreshTree();
 		}
@@ -375,7 +374,7 @@ namespace UnityEngine
 			foreach (var c in m_components.ToArray()) c.DestroyNow();
 			foreach (var child in m_transform.m_children.ToArray()) child.m_gameObject.DestroyNow();
 			if (m_transform.m_parent != null) m_transform.m_parent.m_children.Remove(m_transform);
-			m_destroyed = true;
+			base.DestroyNow();
 		}
 	}
 
@@ -384,27 +383,21 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
 			var so = (T)Activator.CreateInstance(typeof(T), true);
-			var m = Messages.For(typeof(T));
-			Messages.Call(so, m.Awake);
-			Messages.Call(so, m.OnEnable);
+			Messages.Call(so, Messages.For(typeof(T)).Awake);
 			return so;
 		}
 	}
 
-	public partial class YieldInstruction { }
-
-	public sealed partial class Coroutine : YieldInstruction
+	public sealed partial class Coroutine
 	{
 		internal MonoBehaviour m_owner;
 		internal IEnumerator m_routine;
-		internal object m_wait;
-		internal Coroutine m_waiter;
 		internal int m_frame;
 		internal float m_until;
 		internal bool m_done;
 	}
 
-	public sealed partial class WaitForSeconds : YieldInstruction
+	public sealed partial class WaitForSeconds
 	{
 		internal float m_seconds;
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
@@ -414,9 +407,8 @@ namespace UnityEngine
 	internal sealed class Messages
 	{
 		static readonly Dictionary<Type, Messages> s_types = new Dictionary<Type, Messages>();
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> s_methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
-		internal MethodInfo Awake, Start, Update, OnEnable, OnDisable, OnDestroy;
+		internal MethodInfo Awake, Start, Update, OnDestroy;
 		internal bool InLoop;
 
 		internal static Messages For(Type type)
@@ -424,8 +416,7 @@ namespace UnityEngine
 			if (s_types.TryGetValue(type, out var m)) return m;
 			m = new Messages
 			{
-				Awake = Find(type, "Awake"), Start = Find(type, "Start"), Update = Find(type, "Update"),
-				OnEnable = Find(type, "OnEnable"), OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"),
+				Awake = Find(type, "Awake"), Start = Find(type, "Start"), Update = Find(type, "Update"), OnDestroy = Find(type, "OnDestroy"),
 			};
 			m.InLoop = m.Start != null || m.Update != null || typeof(UI.Graphic).IsAssignableFrom(type);
 			return s_types[type] = m;
@@ -434,21 +425,23 @@ namespace UnityEngine
 		/// <summary>The method of that name with no parameters.</summary>
 		internal static MethodInfo Find(Type type, string name)
 		{
-			var key = new KeyValuePair<Type, string>(type, name);
-			if (s_methods.TryGetValue(key, out var found)) return found;
+			MethodInfo found = null;
 			for (var t = type; t != null && found == null; t = t.BaseType)
 				foreach (var mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					if (mi.Name == name && mi.GetParameters().Length == 0 && !mi.IsGenericMethodDefinition) found = mi;
-			return s_methods[key] = found;
+			return found;
 		}
 
 		/// <summary>Calls the method; an exception is logged and the loop goes on, as in the engine.</summary>
 		internal static void Call(object target, MethodInfo method)
 		{
-			if (method == null) return;
+			if (method != null) Call(() => method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null));
+		}
+		internal static void Call(Action action)
+		{
 			try
 			{
-				method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+				action();
 			}
 			catch (Exception e)
 			{
@@ -457,18 +450,14 @@ namespace UnityEngine
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)]
 	public sealed partial class SerializeField : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public partial class SpaceAttribute : Attribute
 	{
 		public SpaceAttribute(float height) { }
 	}
 
-	[AttributeUsage(AttributeTargets.Class)]
 	public sealed partial class CreateAssetMenuAttribute : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Class)]
 	public sealed partial class ExecuteInEditMode : Attribute { }
 }

@@ -1,13 +1,14 @@
 // Part of the stand-in for the Unity engine: particle systems as particle data (nothing is drawn).
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
 	/// <summary>
 	/// Emits emissionRate particles a second (scaled time) while playing, after startDelay; each
-	/// starts at the object's position moving along its forward axis at startSpeed, and lives
-	/// startLifetime seconds. Stop ends the emission; live particles finish.
+	/// starts at the object's position moving along its forward axis at 5 units a second, and lives
+	/// startLifetime seconds; at most 1000 live at once. Stop ends the emission; live particles finish.
 	/// </summary>
 	public partial class ParticleSystem : Component
 	{
@@ -16,9 +17,6 @@ namespace UnityEngine
 			public Vector3 position;
 			public Vector3 velocity;
 			public float remainingLifetime;
-			public float startLifetime;
-			public float startSize;
-			public Color32 startColor;
 		}
 
 		private List<Particle> m_particles = new List<Particle>();
@@ -29,11 +27,6 @@ namespace UnityEngine
 		public float emissionRate { get; set; } = 10f;
 		public float startDelay { get; set; }
 		public float startLifetime { get; set; } = 5f;
-		public float startSpeed { get; set; } = 5f;
-		public float startSize { get; set; } = 1f;
-		public Color startColor { get; set; } = Color.white;
-		public int maxParticles { get; set; } = 1000;
-		public int particleCount { get { return m_particles.Count; } }
 
 		/// <summary>Starts playing (the delay starts now); nothing happens if it already plays.</summary>
 		public void Play()
@@ -46,20 +39,13 @@ namespace UnityEngine
 		}
 
 		public void Stop() { isPlaying = false; }
-		public void Clear() { m_particles.Clear(); }
 		public bool IsAlive() { return isPlaying || m_particles.Count > 0; }
 
 		public void Emit(int count)
 		{
-			Vector3 position = transform.position, velocity = transform.forward * startSpeed;
-			for (int i = 0; i < count && m_particles.Count < maxParticles; i++)
-			{
-				m_particles.Add(new Particle
-				{
-					position = position, velocity = velocity, remainingLifetime = startLifetime,
-					startLifetime = startLifetime, startSize = startSize, startColor = startColor
-				});
-			}
+			Vector3 position = transform.position, velocity = transform.forward * 5f;
+			for (int i = 0; i < count && m_particles.Count < 1000; i++)
+				m_particles.Add(new Particle { position = position, velocity = velocity, remainingLifetime = startLifetime });
 		}
 
 		/// <summary>Copies the live particles, as many as fit, and returns how many.</summary>
@@ -84,14 +70,17 @@ namespace UnityEngine
 		private void Update()
 		{
 			float dt = Time.deltaTime;
-			for (int i = 0; i < m_particles.Count; i++)
+			var live = CollectionsMarshal.AsSpan(m_particles);
+			int count = 0;
+			foreach (Particle particle in live)
 			{
-				Particle p = m_particles[i];
+				Particle p = particle;
 				p.remainingLifetime -= dt;
 				p.position += p.velocity * dt;
-				m_particles[i] = p;
+				if (p.remainingLifetime > 0f)
+					live[count++] = p;
 			}
-			m_particles.RemoveAll(p => p.remainingLifetime <= 0f);
+			m_particles.RemoveRange(count, live.Length - count);
 
 			if (!isPlaying)
 				return;
@@ -107,7 +96,8 @@ namespace UnityEngine
 				m_toEmit += emissionRate * dt;
 				int n = (int)m_toEmit;
 				m_toEmit -= n;
-				Emit(n);
+				if (n > 0)
+					Emit(n);
 			}
 		}
 	}

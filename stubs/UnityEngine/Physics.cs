@@ -1,17 +1,16 @@
 // Part of the stand-in for the Unity engine: colliders and ray casts against them.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public static partial class Physics
 	{
 		/// <summary>The nearest hit among the enabled colliders of active objects.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity)
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			hitInfo = default(RaycastHit);
 			bool found = false;
-			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			foreach (Collider c in Object.Found<Collider>())
 			{
 				if (c.Raycast(ray, out RaycastHit hit, found ? hitInfo.distance : maxDistance))
 				{
@@ -71,16 +70,6 @@ namespace UnityEngine
 			Transform t = transform;
 			Vector3 o = t.TransformPoint(Vector3.zero);
 			return Vector3.Cross(t.TransformPoint(t1) - o, t.TransformPoint(t2) - o);
-		}
-
-		internal Bounds LocalToWorld(Bounds local)
-		{
-			Transform t = transform;
-			Vector3 lo = local.min, hi = local.max;
-			var box = new Bounds(t.TransformPoint(lo), Vector3.zero);
-			for (int i = 1; i < 8; i++)
-				box.Encapsulate(t.TransformPoint(new Vector3((i & 1) != 0 ? hi.x : lo.x, (i & 2) != 0 ? hi.y : lo.y, (i & 4) != 0 ? hi.z : lo.z)));
-			return box;
 		}
 	}
 
@@ -153,7 +142,7 @@ namespace UnityEngine
 			return tNear <= tFar && tNear >= 0f && tNear <= maxDistance;
 		}
 
-		internal override Bounds WorldBounds() { return LocalToWorld(new Bounds(center, size)); }
+		internal override Bounds WorldBounds() { return transform.TransformBounds(new Bounds(center, size)); }
 	}
 
 	/// <summary>
@@ -195,16 +184,16 @@ namespace UnityEngine
 
 		internal override Bounds WorldBounds()
 		{
-			return m_tree != null ? LocalToWorld(m_tree.bounds) : new Bounds(transform.position, Vector3.zero);
+			return m_tree != null ? transform.TransformBounds(m_tree.bounds) : new Bounds(transform.position, Vector3.zero);
 		}
 
 		/// <summary>A bounding volume hierarchy over the triangles, built once.</summary>
 		private sealed class TriangleTree
 		{
-			private struct Node
+			private sealed class Node
 			{
 				public Vector3 min, max;
-				public int left; // first of two children, or -1 for a leaf
+				public Node a, b; // the two halves, or null for a leaf
 				public int start, count;
 			}
 
@@ -212,9 +201,9 @@ namespace UnityEngine
 			public readonly int[] triangles;
 			public readonly Bounds bounds;
 			private readonly int[] m_order; // index of each triangle's first corner, in leaf order
-			private readonly List<Node> m_nodes = new List<Node>();
 			private readonly float[] m_keys;
 			private readonly Vector3[] m_centres;
+			private readonly Node m_root;
 
 			public TriangleTree(Vector3[] vertices, int[] triangles)
 			{
@@ -229,13 +218,11 @@ namespace UnityEngine
 					m_order[i] = i * 3;
 					m_centres[i] = (vertices[triangles[i * 3]] + vertices[triangles[i * 3 + 1]] + vertices[triangles[i * 3 + 2]]) / 3f;
 				}
-				m_nodes.Add(new Node());
-				Build(0, 0, n);
-				bounds = new Bounds();
-				bounds.SetMinMax(m_nodes[0].min, m_nodes[0].max);
+				m_root = Build(0, n);
+				bounds.SetMinMax(m_root.min, m_root.max);
 			}
 
-			private void Build(int index, int start, int count)
+			private Node Build(int start, int count)
 			{
 				Vector3 min = Vector3.one * float.PositiveInfinity, max = -min;
 				Vector3 cmin = min, cmax = max;
@@ -252,23 +239,18 @@ namespace UnityEngine
 					cmin = Vector3.Min(cmin, c);
 					cmax = Vector3.Max(cmax, c);
 				}
-				var node = new Node { min = min, max = max, left = -1, start = start, count = count };
+				var node = new Node { min = min, max = max, start = start, count = count };
 				if (count > 4)
 				{
 					Vector3 ext = cmax - cmin;
 					int axis = ext.x >= ext.y && ext.x >= ext.z ? 0 : ext.y >= ext.z ? 1 : 2;
 					for (int i = start; i < start + count; i++)
-					{
 						m_keys[i] = m_centres[m_order[i] / 3][axis];
-					}
 					Array.Sort(m_keys, m_order, start, count);
-					node.left = m_nodes.Count;
-					m_nodes.Add(new Node());
-					m_nodes.Add(new Node());
-					Build(node.left, start, count / 2);
-					Build(node.left + 1, start + count / 2, count - count / 2);
+					node.a = Build(start, count / 2);
+					node.b = Build(start + count / 2, count - count / 2);
 				}
-				m_nodes[index] = node;
+				return node;
 			}
 
 			/// <summary>The first corner index of the nearest front-facing triangle hit, or -1.</summary>
@@ -276,33 +258,29 @@ namespace UnityEngine
 			{
 				distance = maxDistance;
 				int best = -1;
-				if (triangles.Length < 3)
-					return best;
-				Vector3 inv = new Vector3(1f / d.x, 1f / d.y, 1f / d.z);
-				var stack = new Stack<int>();
-				stack.Push(0);
-				while (stack.Count > 0)
+				Cast(m_root, o, d, new Vector3(1f / d.x, 1f / d.y, 1f / d.z), ref distance, ref best);
+				return best;
+			}
+
+			private void Cast(Node node, Vector3 o, Vector3 d, Vector3 inv, ref float distance, ref int best)
+			{
+				if (!HitsBox(node.min, node.max, o, inv, distance))
+					return;
+				if (node.a != null)
 				{
-					Node node = m_nodes[stack.Pop()];
-					if (!HitsBox(node.min, node.max, o, inv, distance))
-						continue;
-					if (node.left >= 0)
+					Cast(node.b, o, d, inv, ref distance, ref best);
+					Cast(node.a, o, d, inv, ref distance, ref best);
+					return;
+				}
+				for (int i = node.start; i < node.start + node.count; i++)
+				{
+					int tri = m_order[i];
+					if (HitsTriangle(tri, o, d, distance, out float t))
 					{
-						stack.Push(node.left);
-						stack.Push(node.left + 1);
-						continue;
-					}
-					for (int i = node.start; i < node.start + node.count; i++)
-					{
-						int tri = m_order[i];
-						if (HitsTriangle(tri, o, d, distance, out float t))
-						{
-							distance = t;
-							best = tri;
-						}
+						distance = t;
+						best = tri;
 					}
 				}
-				return best;
 			}
 
 			private static bool HitsBox(Vector3 min, Vector3 max, Vector3 o, Vector3 inv, float maxDistance)

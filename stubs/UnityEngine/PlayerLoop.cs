@@ -1,6 +1,5 @@
 // Part of the stand-in for the Unity engine: the player loop, time, input, logging, application and resources.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -33,14 +32,10 @@ namespace UnityEngine
 					Messages.Call(c, c.m_messages.Start);
 				}
 			}
-			foreach (var c in all) if (c.m_on && c.m_started) Messages.Call(c, c.m_messages.Update);
+			foreach (var c in all) if (c.m_on && c.m_started && c.m_update != null) Messages.Call(c.m_update);
 
 			foreach (var co in s_coroutines.ToArray())
-			{
-				if (co.m_done || co.m_frame == Time.frameCount) continue;
-				bool ready = co.m_wait is Coroutine inner ? inner.m_done : co.m_wait is WaitForSeconds ? Time.time >= co.m_until : true;
-				if (ready) Step(co);
-			}
+				if (!co.m_done && co.m_frame != Time.frameCount && Time.time >= co.m_until) Step(co);
 			s_coroutines.RemoveAll(co => co.m_done);
 
 			foreach (var c in s_components.ToArray())
@@ -55,7 +50,7 @@ namespace UnityEngine
 			EndOfFrame();
 		}
 
-		/// <summary>Advances a routine to its next yield.</summary>
+		/// <summary>Advances a routine to its next yield: null waits a frame, WaitForSeconds that long in scaled time.</summary>
 		internal static void Step(Coroutine co)
 		{
 			bool more;
@@ -72,29 +67,26 @@ namespace UnityEngine
 			{
 				co.m_done = true;
 				co.m_owner.m_coroutines.Remove(co);
-				// A routine waiting for this one goes on at once.
-				if (co.m_waiter != null && !co.m_waiter.m_done) Step(co.m_waiter);
 				return;
 			}
-			object wait = co.m_routine.Current;
 			co.m_frame = Time.frameCount;
-			if (wait is WaitForSeconds w) co.m_until = Time.time + w.m_seconds;
-			if (wait is IEnumerator nested) wait = co.m_owner.StartCoroutine(nested);
-			if (wait is Coroutine inner) inner.m_waiter = co;
-			co.m_wait = wait;
+			co.m_until = Time.time + (co.m_routine.Current is WaitForSeconds w ? w.m_seconds : 0f);
 		}
 
 		static void EndOfFrame()
 		{
 			foreach (var name in s_screenshots)
-				File.WriteAllBytes(Path.Combine(Application.persistentDataPath, name), new Texture2D(Screen.width, Screen.height).EncodeToPNG());
+				File.WriteAllBytes(Path.Combine(Application.persistentDataPath, name), Texture2D.BlankPng(Screen.width, Screen.height));
 			s_screenshots.Clear();
 
-			var due = s_pendingDestroy.ToArray();
-			s_pendingDestroy.Clear();
-			foreach (var o in due) o.DestroyNow();
-			s_components.RemoveAll(c => c.m_destroyed);
-			s_objects.RemoveAll(go => go.m_destroyed);
+			if (s_pendingDestroy.Count > 0)
+			{
+				var due = s_pendingDestroy.ToArray();
+				s_pendingDestroy.Clear();
+				foreach (var o in due) o.DestroyNow();
+				s_components.RemoveAll(c => c.m_destroyed);
+				s_objects.RemoveAll(go => go.m_destroyed);
+			}
 
 			if (s_loadScene)
 			{
@@ -136,10 +128,10 @@ namespace UnityEngine
 		public static float unscaledTime { get; internal set; }
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime { get; } = 0.02f;
 	}
 
-	public enum KeyCode { None, Return, Escape, Space, Period, BackQuote }
+	public enum KeyCode { Period, BackQuote }
 
 	/// <summary>Keys, axes and mouse buttons as the host sets them.</summary>
 	public static partial class Input
@@ -157,14 +149,11 @@ namespace UnityEngine
 			s_keyFrames.Clear();
 			s_axes.Clear();
 			Array.Clear(s_mouse, 0, s_mouse.Length);
-			mousePosition = Vector3.zero;
 		}
 
 		public static bool GetKeyDown(KeyCode key) { return s_keyFrames.TryGetValue(key, out int f) && f == Time.frameCount; }
-		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 		public static float GetAxis(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
 		public static bool GetMouseButton(int button) { return s_mouse[button]; }
-		public static Vector3 mousePosition { get; set; }
 		public static bool anyKey
 		{
 			get { return s_keyFrames.ContainsValue(Time.frameCount) || s_mouse[0] || s_mouse[1] || s_mouse[2]; }
@@ -184,9 +173,6 @@ namespace UnityEngine
 	public static partial class Application
 	{
 		public static int targetFrameRate { get; set; } = -1;
-		public static string companyName { get; set; } = "DefaultCompany";
-		public static string productName { get; set; } = "Game";
-
 		/// <summary>GAME_DATA_DIR, else ~/.config/unity3d/company/product; created if missing.</summary>
 		public static string persistentDataPath
 		{
@@ -194,7 +180,7 @@ namespace UnityEngine
 			{
 				string path = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
 				if (string.IsNullOrEmpty(path))
-					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", companyName, productName);
+					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", "DefaultCompany", "Game");
 				Directory.CreateDirectory(path);
 				return path;
 			}
@@ -230,9 +216,8 @@ namespace UnityEngine
 
 	public partial class TextAsset : Object
 	{
-		readonly string m_text;
-		public TextAsset(string text) { m_text = text; }
-		public string text { get { return m_text; } }
+		public TextAsset(string text) { this.text = text; }
+		public string text { get; }
 	}
 
 	/// <summary>Assets the host registers, and text files under the output's Resources folder.</summary>

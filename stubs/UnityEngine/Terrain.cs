@@ -10,7 +10,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Terrain[] all = FindObjectsOfType<Terrain>();
+				Terrain[] all = Found<Terrain>();
 				for (int i = all.Length - 1; i >= 0; i--)
 				{
 					if (all[i].enabled)
@@ -31,11 +31,7 @@ namespace UnityEngine
 		private float[,,] m_alphamaps = new float[16, 16, 1];
 
 		/// <summary>Samples per side; setting it clears the heights.</summary>
-		public int heightmapResolution
-		{
-			get { return m_heights.GetLength(0); }
-			set { m_heights = new float[value, value]; }
-		}
+		public int heightmapResolution { set { m_heights = new float[value, value]; } }
 
 		public int heightmapWidth { get { return m_heights.GetLength(1); } }
 		public int heightmapHeight { get { return m_heights.GetLength(0); } }
@@ -61,11 +57,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Splat samples per side; setting it clears the splat map.</summary>
-		public int alphamapResolution
-		{
-			get { return m_alphamaps.GetLength(0); }
-			set { m_alphamaps = new float[value, value, alphamapLayers]; }
-		}
+		public int alphamapResolution { set { m_alphamaps = new float[value, value, alphamapLayers]; } }
 
 		public int alphamapWidth { get { return m_alphamaps.GetLength(1); } }
 		public int alphamapHeight { get { return m_alphamaps.GetLength(0); } }

@@ -1,7 +1,9 @@
 // Part of the stand-in for the Unity engine: textures as pixel arrays.
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -48,32 +50,17 @@ namespace UnityEngine
 			return Color.Lerp(bottom, top, fy);
 		}
 
-		/// <summary>An 8-bit RGBA PNG, top row first.</summary>
-		public byte[] EncodeToPNG()
+		/// <summary>A blank (transparent) 8-bit RGBA PNG of that size.</summary>
+		internal static byte[] BlankPng(int width, int height)
 		{
-			var raw = new byte[(width * 4 + 1) * height];
-			int n = 0;
-			for (int y = height - 1; y >= 0; y--)
-			{
-				raw[n++] = 0;
-				for (int x = 0; x < width; x++)
-				{
-					Color32 c = m_pixels[y * width + x];
-					raw[n++] = c.r;
-					raw[n++] = c.g;
-					raw[n++] = c.b;
-					raw[n++] = c.a;
-				}
-			}
 			var data = new MemoryStream();
 			using (var z = new ZLibStream(data, CompressionLevel.Optimal, true))
-				z.Write(raw, 0, raw.Length);
-
+				z.Write(new byte[(width * 4 + 1) * height]);
 			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
 			var header = new byte[13];
-			WriteInt(header, 0, width);
-			WriteInt(header, 4, height);
+			BinaryPrimitives.WriteInt32BigEndian(header, width);
+			BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
 			header[8] = 8; // bits per channel
 			header[9] = 6; // RGBA
 			WriteChunk(png, "IHDR", header);
@@ -82,20 +69,11 @@ namespace UnityEngine
 			return png.ToArray();
 		}
 
-		private static void WriteInt(byte[] buffer, int offset, int value)
-		{
-			buffer[offset] = (byte)(value >> 24);
-			buffer[offset + 1] = (byte)(value >> 16);
-			buffer[offset + 2] = (byte)(value >> 8);
-			buffer[offset + 3] = (byte)value;
-		}
-
 		private static void WriteChunk(Stream s, string type, byte[] body)
 		{
 			var chunk = new byte[body.Length + 12];
-			WriteInt(chunk, 0, body.Length);
-			for (int i = 0; i < 4; i++)
-				chunk[4 + i] = (byte)type[i];
+			BinaryPrimitives.WriteInt32BigEndian(chunk, body.Length);
+			Encoding.ASCII.GetBytes(type, 0, 4, chunk, 4);
 			body.CopyTo(chunk, 8);
 			uint crc = 0xffffffffu;
 			for (int i = 4; i < chunk.Length - 4; i++)
@@ -104,8 +82,8 @@ namespace UnityEngine
 				for (int k = 0; k < 8; k++)
 					crc = (crc & 1) != 0 ? 0xedb88320u ^ (crc >> 1) : crc >> 1;
 			}
-			WriteInt(chunk, chunk.Length - 4, (int)~crc);
-			s.Write(chunk, 0, chunk.Length);
+			BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(chunk.Length - 4), ~crc);
+			s.Write(chunk);
 		}
 	}
 

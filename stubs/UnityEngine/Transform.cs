@@ -1,13 +1,10 @@
 // Part of the stand-in for the Unity engine: the transform hierarchy.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
-	public partial class Transform : Component, IEnumerable
+	public partial class Transform : Component
 	{
 		internal Vector3 m_localPosition;
 		internal Quaternion m_localRotation = Quaternion.identity;
@@ -30,12 +27,10 @@ namespace UnityEngine
 			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
 			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		public Vector3 TransformPoint(Vector3 point)
 		{
@@ -50,47 +45,33 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
+		/// <summary>The world-space box around a local box.</summary>
+		internal Bounds TransformBounds(Bounds local)
+		{
+			Vector3 lo = local.min, hi = local.max;
+			var box = new Bounds(TransformPoint(lo), Vector3.zero);
+			for (int i = 1; i < 8; i++)
+				box.Encapsulate(TransformPoint(new Vector3((i & 1) != 0 ? hi.x : lo.x, (i & 2) != 0 ? hi.y : lo.y, (i & 4) != 0 ? hi.z : lo.z)));
+			return box;
+		}
+
 		static Vector3 Divide(Vector3 v, Vector3 s)
 		{
 			return new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z);
 		}
 
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position = position + (relativeTo == Space.Self ? TransformDirection(translation) : translation);
-		}
-
-		/// <summary>Degrees, applied Z, X, Y; in local space unless told otherwise.</summary>
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) m_localRotation = m_localRotation * q;
-			else rotation = q * rotation;
-		}
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) { Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-		{
-			if (relativeTo == Space.Self) rotation = rotation * Quaternion.AngleAxis(angle, axis);
-			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
+		/// <summary>Degrees, applied Z, X, Y, in local space.</summary>
+		public void Rotate(Vector3 eulers) { m_localRotation = m_localRotation * Quaternion.Euler(eulers); }
+		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
 
 		/// <summary>Turns +Z toward the point; nothing happens when it is where the transform is.</summary>
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+		public void LookAt(Vector3 worldPosition)
 		{
 			Vector3 dir = worldPosition - position;
-			if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
+			if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, Vector3.up);
 		}
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-		public void SetParent(Transform parent) { SetParent(parent, true); }
 
 		/// <summary>Moves under parent (null = scene root) at the end of its children.</summary>
 		public void SetParent(Transform parent, bool worldPositionStays)
@@ -126,8 +107,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-
-		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 	}
 
 	public partial class RectTransform : Transform
@@ -140,8 +119,7 @@ namespace UnityEngine
 			get { return new Vector2(m_localPosition.x, m_localPosition.y); }
 			set { m_localPosition = new Vector3(value.x, value.y, m_localPosition.z); }
 		}
-		public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
-		/// <summary>Centred on the pivot.</summary>
-		public Rect rect { get { return new Rect(-m_sizeDelta.x / 2f, -m_sizeDelta.y / 2f, m_sizeDelta.x, m_sizeDelta.y); } }
+		public Vector2 sizeDelta { set { m_sizeDelta = value; } }
+		public Rect rect { get { return new Rect { width = m_sizeDelta.x, height = m_sizeDelta.y }; } }
 	}
 }

@@ -7,11 +7,10 @@ namespace UnityEngine
 	public partial struct UIVertex
 	{
 		public Vector3 position;
-		public Vector3 normal;
 		public Color32 color;
 		public Vector2 uv0;
 
-		public static UIVertex simpleVert = new UIVertex { position = Vector3.zero, normal = Vector3.back, color = new Color32(255, 255, 255, 255), uv0 = Vector2.zero };
+		public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255) };
 	}
 }
 
@@ -55,7 +54,7 @@ namespace UnityEngine.UI
 		/// <summary>What the last rebuild produced.</summary>
 		public VertexHelper vertexHelper { get { return m_vertexHelper; } }
 
-		public Color color { get { return m_Color; } set { m_Color = value; SetVerticesDirty(); } }
+		public Color color { get { return m_Color; } set { m_Color = value; m_dirty = true; } }
 
 		public virtual Material material
 		{
@@ -65,25 +64,12 @@ namespace UnityEngine.UI
 				if (s_defaultMaterial == null) s_defaultMaterial = new Material((Shader)null) { name = "Default UI Material" };
 				return s_defaultMaterial;
 			}
-			set { m_Material = value; SetMaterialDirty(); }
+			set { m_Material = value; m_dirty = true; }
 		}
 		public virtual Material materialForRendering { get { return material; } }
 
-		public virtual void SetVerticesDirty() { m_dirty = true; }
-		public virtual void SetMaterialDirty() { m_dirty = true; }
-
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 
-		internal void Rebuild()
-		{
-			try
-			{
-				OnPopulateMesh(m_vertexHelper);
-			}
-			catch (Exception e)
-			{
-				Debug.LogException(e);
-			}
-		}
+		internal void Rebuild() { Messages.Call(() => OnPopulateMesh(m_vertexHelper)); }
 	}
 }
