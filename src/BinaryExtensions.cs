@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 
@@ -22,53 +23,36 @@ public static class BinaryExtensions
 		writer.Write(c.a);
 	}
 
-	public static void Write(this BinaryWriter writer, Vector3[] array)
+	static void WriteArray<T>(BinaryWriter writer, T[] array, Action<T> write)
 	{
 		writer.Write(array == null ? -1 : array.Length);
 		if (array != null)
 		{
-			foreach (Vector3 v in array)
+			foreach (T element in array)
 			{
-				writer.Write(v);
+				write(element);
 			}
 		}
+	}
+
+	public static void Write(this BinaryWriter writer, Vector3[] array)
+	{
+		WriteArray(writer, array, writer.Write);
 	}
 
 	public static void Write(this BinaryWriter writer, Vector2[] array)
 	{
-		writer.Write(array == null ? -1 : array.Length);
-		if (array != null)
-		{
-			foreach (Vector2 v in array)
-			{
-				writer.Write(v.x);
-				writer.Write(v.y);
-			}
-		}
+		WriteArray(writer, array, (v) => { writer.Write(v.x); writer.Write(v.y); });
 	}
 
 	public static void Write(this BinaryWriter writer, int[] array)
 	{
-		writer.Write(array == null ? -1 : array.Length);
-		if (array != null)
-		{
-			foreach (int i in array)
-			{
-				writer.Write(i);
-			}
-		}
+		WriteArray(writer, array, writer.Write);
 	}
 
 	public static void Write(this BinaryWriter writer, Color[] array)
 	{
-		writer.Write(array == null ? -1 : array.Length);
-		if (array != null)
-		{
-			foreach (Color c in array)
-			{
-				writer.Write(c);
-			}
-		}
+		WriteArray(writer, array, writer.Write);
 	}
 
 	/// <summary>
@@ -89,64 +73,39 @@ public static class BinaryExtensions
 		return new Color(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 	}
 
-	public static Vector3[] ReadVector3Array(this BinaryReader reader)
+	static T[] ReadArray<T>(BinaryReader reader, Func<T> read)
 	{
 		int length = reader.ReadInt32();
 		if (length < 0)
 		{
 			return null;
 		}
-		Vector3[] array = new Vector3[length];
+		T[] array = new T[length];
 		for (int i = 0; i < length; i++)
 		{
-			array[i] = reader.ReadVector3();
+			array[i] = read();
 		}
 		return array;
+	}
+
+	public static Vector3[] ReadVector3Array(this BinaryReader reader)
+	{
+		return ReadArray(reader, reader.ReadVector3);
 	}
 
 	public static Vector2[] ReadVector2Array(this BinaryReader reader)
 	{
-		int length = reader.ReadInt32();
-		if (length < 0)
-		{
-			return null;
-		}
-		Vector2[] array = new Vector2[length];
-		for (int i = 0; i < length; i++)
-		{
-			array[i] = new Vector2(reader.ReadSingle(), reader.ReadSingle());
-		}
-		return array;
+		return ReadArray(reader, () => new Vector2(reader.ReadSingle(), reader.ReadSingle()));
 	}
 
 	public static int[] ReadIntArray(this BinaryReader reader)
 	{
-		int length = reader.ReadInt32();
-		if (length < 0)
-		{
-			return null;
-		}
-		int[] array = new int[length];
-		for (int i = 0; i < length; i++)
-		{
-			array[i] = reader.ReadInt32();
-		}
-		return array;
+		return ReadArray(reader, reader.ReadInt32);
 	}
 
 	public static Color[] ReadColorArray(this BinaryReader reader)
 	{
-		int length = reader.ReadInt32();
-		if (length < 0)
-		{
-			return null;
-		}
-		Color[] array = new Color[length];
-		for (int i = 0; i < length; i++)
-		{
-			array[i] = reader.ReadColor();
-		}
-		return array;
+		return ReadArray(reader, reader.ReadColor);
 	}
 
 	public static Texture2D ReadTexture2D(this BinaryReader reader, Vector2 size)
