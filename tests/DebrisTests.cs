@@ -23,6 +23,9 @@ public class DebrisTests
 		PlayerLoop.Reset();
 		UnityEngine.Random.InitState(11);
 		Scene.Build();
+		// The world is held still: a turning mountain can swallow a piece a hair short of landing.
+		World world = Object.FindObjectOfType<World>();
+		Scene.Field(world, "DegreesPerSec").SetValue(world, 0f);
 		SpaceDebrisManager manager = SpaceDebrisManager.instance;
 		manager.SpawnIntervalMin = manager.SpawnIntervalMax = 1e6f;
 		foreach (SpaceDebrisInfo info in manager.Infos)
@@ -110,11 +113,18 @@ public class DebrisTests
 		Start();
 		SpaceDebris debris = Object.FindObjectOfType<SpaceDebris>();
 		Assert.Equal(1, debris.id);
+		// Moved onto the parallel path through the mountain's centre, it cannot miss.
+		Vector3 path = debris.target - debris.position;
+		debris.position = -path;
 		var impacts = new List<SpaceDebris>();
 		EventManager.instance.AddListener<SpaceDebrisImpact>((e) => impacts.Add(e.debris));
-		// A tree is moved to where the piece strikes, a few frames before (the mountain turns).
+		FloraManager flora = FloraManager.instance;
+		var rocks = (SweetRock[,])Scene.Field(flora, "m_rocks").GetValue(flora);
+		// No rock where it lands, so the landing marks its cell.
+		Array.Clear(rocks);
+		// A tree is moved to where the piece strikes, a few frames before.
 		RaycastHit hit = default(RaycastHit);
-		Until(() => Physics.Raycast(new Ray(debris.position, (debris.target - debris.position).normalized), out hit, 6f), 1800);
+		Until(() => Physics.Raycast(new Ray(debris.position, path.normalized), out hit, 6f), 1800);
 		SweetFlora tree = Object.FindObjectOfType<SweetFlora>();
 		tree.transform.position = hit.point;
 
@@ -123,8 +133,6 @@ public class DebrisTests
 		Assert.Equal(new[] { debris }, impacts);
 		Assert.Equal(MountainMeshMangler.instance.transform, debris.transform.parent);
 		Assert.False(tree);
-		FloraManager flora = FloraManager.instance;
-		var rocks = (SweetRock[,])Scene.Field(flora, "m_rocks").GetValue(flora);
 		Assert.Equal(flora.DummyRock, rocks[(int)debris.gridLocation.x, (int)debris.gridLocation.y]);
 		Assert.Equal(1, Stat(AchievementStat.ObjectLanded));
 	}
@@ -166,16 +174,17 @@ public class DebrisTests
 		SpaceDebris satellite = Drop("Satellite", -60f);
 		SpaceDebris bomb = Drop("Bomb", 60f);
 		Transform model = satellite.collider.transform;
-		Vector3 rest = model.localRotation * Vector3.up;
+		// Upright, so the wobble about z turns its up by the curve's degrees.
+		model.localRotation = Quaternion.identity;
 
 		Click(satellite);
 		Program.Advance(0.1f);
 		Assert.Equal(1, Stat(AchievementStat.ObjectSings));
 		Assert.True(Block(satellite, SingAdd) > 0.3f);
 		// 0.13 s into the wobble curve: 10 degrees.
-		Assert.InRange(Vector3.Angle(rest, model.localRotation * Vector3.up), 8f, 12f);
+		Assert.InRange(Vector3.Angle(Vector3.up, model.localRotation * Vector3.up), 8f, 12f);
 		Program.Advance(1f);
-		Assert.True(Vector3.Angle(rest, model.localRotation * Vector3.up) < 0.1f);
+		Assert.True(Vector3.Angle(Vector3.up, model.localRotation * Vector3.up) < 0.1f);
 
 		Click(bomb);
 		Assert.True(CoolStuff.isShaking);
