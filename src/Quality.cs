@@ -4,7 +4,7 @@
 /// </summary>
 public static class Quality
 {
-	static QualityPreset m_preset = QualityPreset.Custom;
+	static QualityPreset s_preset = QualityPreset.Custom;
 
 	public static QualityLevel textures { get; private set; } = QualityLevel.Unset;
 	public static QualityLevel flora { get; private set; } = QualityLevel.Unset;
@@ -14,10 +14,10 @@ public static class Quality
 	/// </summary>
 	public static QualityPreset preset
 	{
-		get { return m_preset; }
+		get { return s_preset; }
 		set
 		{
-			m_preset = value;
+			s_preset = value;
 			QualityLevel level = value == QualityPreset.One ? QualityLevel.Low : value == QualityPreset.Two ? QualityLevel.Medium : QualityLevel.High;
 			if(textures != level)
 			{
@@ -34,7 +34,7 @@ public static class Quality
 
 	public static void SetQualityFromDevice()
 	{
-		if(m_preset == QualityPreset.Custom)
+		if(s_preset == QualityPreset.Custom)
 		{
 			preset = QualityPreset.Two;
 		}

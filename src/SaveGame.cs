@@ -143,6 +143,7 @@ public static class SaveGame
 		writer.Write(AutoCamera);
 		writer.Write(DevMenu);
 		writer.Write((int)s_resolution);
+		writer.Write((int)Quality.preset);
 		writer.Write(s_stats.Count);
 		foreach (var stat in s_stats)
 		{
@@ -152,7 +153,8 @@ public static class SaveGame
 	}
 
 	/// <summary>
-	/// Reads the options and stats at the start of a run, when they were saved.
+	/// Reads the options, the quality preset and the stats at the start of a run, when they were
+	/// saved.
 	/// </summary>
 	public static void LoadOptions()
 	{
@@ -162,6 +164,7 @@ public static class SaveGame
 			DevMenu = reader.ReadBoolean();
 			s_resolution = (GameResolution)reader.ReadInt32();
 			ApplyResolution();
+			Quality.preset = (QualityPreset)reader.ReadInt32();
 			s_stats.Clear();
 			int count = reader.ReadInt32();
 			for (int i = 0; i < count; i++)
