@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Shader property ids and helpers. The Set* helpers write the renderer's own material, the one
-/// on it at the time of the call.
+/// Shader property ids and helpers. SetMaterialFloat and SetMaterialTexture write the renderer's
+/// own material, the one on it at the time of the call.
 /// </summary>
 public static class MaterialProperties
 {
@@ -14,6 +14,8 @@ public static class MaterialProperties
 	public static readonly int RainbowFade = Shader.PropertyToID("_RainbowFade");
 	public static readonly int AlphaClip = Shader.PropertyToID("_AlphaClip");
 	public static readonly int Hue = Shader.PropertyToID("_Hue");
+	public static readonly int Saturation = Shader.PropertyToID("_Saturation");
+	public static readonly int Value = Shader.PropertyToID("_Value");
 	public static readonly int BlockStars = Shader.PropertyToID("_BlockStars");
 	private static readonly int SnowColor = Shader.PropertyToID("_SnowColor");
 	private static readonly int WindVelocity = Shader.PropertyToID("_WindVelocity");
@@ -26,6 +28,22 @@ public static class MaterialProperties
 	public static void SetMaterialTexture(Renderer renderer, int id, Texture value)
 	{
 		renderer.material.SetTexture(id, value);
+	}
+
+	/// <summary>
+	/// Gives every renderer under model, through a property block, the hue, saturation and value
+	/// variation of a rock, tree or plant.
+	/// </summary>
+	public static void SetColorVariation(Component model, float hue, float sat, float val)
+	{
+		var properties = new MaterialPropertyBlock();
+		properties.SetFloat(Hue, hue);
+		properties.SetFloat(Saturation, sat);
+		properties.SetFloat(Value, val);
+		foreach (Renderer renderer in model.GetComponentsInChildren<Renderer>())
+		{
+			renderer.SetPropertyBlock(properties);
+		}
 	}
 
 	public static void SetSnowColor(Color color)

@@ -46,6 +46,7 @@ public class SweetFlora : MonoBehaviour
 		hueVariation = hueVar;
 		valueVariation = valueVar;
 		saturationVariation = satVar;
+		MaterialProperties.SetColorVariation(m_model, hueVar, satVar, valueVar);
 
 		var flora = FloraManager.instance;
 		m_growVariation = flora.ChooseGrowVariation();

@@ -29,6 +29,7 @@ public class SweetRock : MonoBehaviour
 		m_sat = sat;
 		m_val = val;
 		Instantiate(info.Models[modelIndex], transform);
+		MaterialProperties.SetColorVariation(this, hue, sat, val);
 	}
 
 	public static void Serialize(BinaryWriter writer, SweetRock r)
