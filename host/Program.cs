@@ -253,7 +253,7 @@ public static class Program
 		Console.WriteLine($"sound: rain {YesNo(MountainSound.instance.raining)}, snow {YesNo(MountainSound.instance.snowing)}, playing"
 			+ string.Concat(MountainSound.instance.GetComponentsInChildren<AudioSource>().Where((s) => s.isPlaying).Select((s) => " " + s.name)));
 		MountainMeshMangler mountain = MountainMeshMangler.instance;
-		Console.WriteLine($"mountain: generated {YesNo(mountain.generated)}, vertices {mountain.MountainTop.mesh.vertexCount}");
+		Console.WriteLine($"mountain: generated {YesNo(mountain.generated)}, vertices {(mountain.MountainTop.mesh ? mountain.MountainTop.mesh.vertexCount : 0)}");
 		FloraManager flora = FloraManager.instance;
 		Console.WriteLine($"flora: trees {flora.m_totalTrees}, plants {flora.m_totalPlants}, rocks {flora.m_totalRocks}");
 		SpaceDebris[] debris = UnityEngine.Object.FindObjectsOfType<SpaceDebris>();
