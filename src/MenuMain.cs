@@ -200,7 +200,6 @@ public class MenuMain : MonoBehaviour {
 
 		m_state = MenuState.Closed;
 		IsClosed = true;
-		IsSaving = false;
 
 		// The first autosave comes after 600 s when loading a save, or after 30 s otherwise.
 		if (SaveGame.IsLoading) {

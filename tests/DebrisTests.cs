@@ -21,6 +21,7 @@ public class DebrisTests
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
 		PlayerLoop.Reset();
+		MenuMain.IsSaving = false;
 		UnityEngine.Random.InitState(11);
 		Scene.Build();
 		// The world is held still: a turning mountain can swallow a piece a hair short of landing.

@@ -29,6 +29,7 @@ public class MenuTests : IDisposable
 		m_data = Directory.CreateTempSubdirectory().FullName;
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_data);
 		PlayerLoop.Reset();
+		MenuMain.IsSaving = false;
 		UnityEngine.Random.InitState(5);
 		Scene.Build();
 		foreach (Type type in typeof(EventManager).Assembly.GetTypes())

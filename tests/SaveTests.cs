@@ -15,6 +15,7 @@ public class SaveTests
 		dir = dir ?? Directory.CreateTempSubdirectory().FullName;
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
 		PlayerLoop.Reset();
+		MenuMain.IsSaving = false;
 		UnityEngine.Random.InitState(7);
 		Scene.Build();
 		return dir;
@@ -81,7 +82,17 @@ public class SaveTests
 
 	static string Options()
 	{
-		return SaveGame.ThinkingAllowed + " " + SaveGame.AutoCamera + " " + SaveGame.DevMenu + " " + SaveGame.Resolution;
+		return SaveGame.ThinkingAllowed + " " + SaveGame.AutoCamera + " " + SaveGame.DevMenu + " " + SaveGame.Resolution + " " + Quality.preset;
+	}
+
+	/// <summary>
+	/// The hue, saturation and value on the first renderer of a rock, tree or plant.
+	/// </summary>
+	static string Colour(Component c)
+	{
+		var properties = new MaterialPropertyBlock();
+		c.GetComponentInChildren<Renderer>().GetPropertyBlock(properties);
+		return " " + properties.GetFloat(MaterialProperties.Hue) + " " + properties.GetFloat(MaterialProperties.Saturation) + " " + properties.GetFloat(MaterialProperties.Value);
 	}
 
 	[Fact]
@@ -99,6 +110,7 @@ public class SaveTests
 		SaveGame.AutoCamera = true;
 		SaveGame.DevMenu = true;
 		SaveGame.Resolution = GameResolution.Wide;
+		Quality.preset = QualityPreset.Three;
 
 		// An autosave still running would leave MenuMain.IsSaving set past the rebuild.
 		Until(() => !MenuMain.IsSaving, 200);
@@ -110,11 +122,14 @@ public class SaveTests
 		Color[] heightmap = MountainMeshMangler.instance.heightmap.GetPixels();
 		string world = World(), options = Options();
 		var debris = Debris();
-		var flora = Places<SweetFlora>((f) => f.transform.parent.name);
-		var rocks = Places<SweetRock>((r) => r.transform.parent.name);
+		var flora = Places<SweetFlora>((f) => f.transform.parent.name + Colour(f));
+		var rocks = Places<SweetRock>((r) => r.transform.parent.name + (r.onTopOfMountain ? Colour(r) : ""));
+		Assert.NotEqual(" 0 0 0", Colour(UnityEngine.Object.FindObjectOfType<SweetFlora>()));
+		Assert.NotEqual(" 0 0 0", Colour(UnityEngine.Object.FindObjectsOfType<SweetRock>().First((r) => r.onTopOfMountain)));
 		Assert.Contains(Season.Winter.ToString(), world);
 		SaveGame.Init();
 		SaveGame.Resolution = GameResolution.Small;
+		Quality.preset = QualityPreset.One;
 
 		Start(dir);
 		Assert.True(SaveGame.IsLoading);
@@ -129,8 +144,8 @@ public class SaveTests
 		Assert.Equal(colors, mesh.colors);
 		Assert.Equal(heightmap, MountainMeshMangler.instance.heightmap.GetPixels());
 		Until(() => !SaveGame.IsLoading, 1000);
-		Near(flora, Places<SweetFlora>((f) => f.transform.parent.name));
-		Near(rocks, Places<SweetRock>((r) => r.transform.parent.name));
+		Near(flora, Places<SweetFlora>((f) => f.transform.parent.name + Colour(f)));
+		Near(rocks, Places<SweetRock>((r) => r.transform.parent.name + (r.onTopOfMountain ? Colour(r) : "")));
 
 		Program.Advance(Frame);
 		Assert.Equal(MountainGeneration.State.Thinking, UnityEngine.Object.FindObjectOfType<MountainGeneration>().m_state);

@@ -17,6 +17,7 @@ public class WorldTests
 		s_data = Directory.CreateTempSubdirectory().FullName;
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", s_data);
 		PlayerLoop.Reset();
+		MenuMain.IsSaving = false;
 		UnityEngine.Random.InitState(1);
 		Scene.Build();
 		s_templateTriangles = Resources.Load<Mesh>("Mountain/Template").triangles.Length;
