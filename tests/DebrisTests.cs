@@ -80,6 +80,14 @@ public class DebrisTests
 		Mouse(debris, false);
 	}
 
+	/// <summary>
+	/// A click on a button of the developers' panel.
+	/// </summary>
+	static void Press(string button)
+	{
+		GameObject.Find(button).SendMessage("OnMouseUp");
+	}
+
 	static int Stat(AchievementStat stat)
 	{
 		var stats = (Dictionary<AchievementStat, int>)typeof(SaveGame).GetField("s_stats", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -246,10 +254,18 @@ public class DebrisTests
 		StartEmpty();
 		SpaceDebris debris = Drop("Bomb");
 		Plague frost = Array.Find(Weather.instance.Plagues, (p) => p.IsSnowlike);
+		// A clear winter whose snow line comes down below the piece while the frost snows: its snow stays.
+		Weather.instance.WinterSettings.CloudCoverMin = Weather.instance.WinterSettings.CloudCoverMax = 0f;
+		MountainMeshMangler.instance.m_targetSnowline = 0f;
+		float season = Seasons.instance.DaysPerSeason * TimeSaver.instance.DayLengthInMinutes * 60f;
+		Seasons.instance.time = 3f * season;
 
 		frost.Begin();
 		Until(() => Block(debris, MaterialProperties.SnowClip) >= 1f, 1500);
 		frost.End();
+		Program.Advance(2f);
+		Assert.Equal(1f, Block(debris, MaterialProperties.SnowClip));
+		Seasons.instance.time = 4f * season;
 		Program.Advance(8f);
 		Assert.InRange(Block(debris, MaterialProperties.SnowClip), 0.1f, 0.4f);
 		Program.Advance(3f);
@@ -265,19 +281,19 @@ public class DebrisTests
 		EventManager.instance.AddListener<MountainSaved>((e) => heard.Add("saved"));
 		Until(() => File.Exists(Path.Combine(Application.persistentDataPath, "dhfugqoeofig.sav")), 3000);
 
-		Forcefield.collision.enabled = true;
-		manager.BeginExtinction();
+		Press("ForcefieldSwitch");
+		Press("Extinction");
 		Assert.True(manager.extinctionInProgress);
 		Until(() => !manager.extinctionInProgress, 600);
 		Program.Advance(Frame);
 		Assert.Equal(new[] { "began", "saved" }, heard);
 		Assert.Null(Object.FindObjectOfType<DeathPlanet>());
 
-		Forcefield.collision.enabled = false;
+		Press("ForcefieldSwitch");
 		SaveGame.Save();
 		Assert.True(SaveGame.HasCompleteSave);
 		MessageUI ui = MessageUI.instance;
-		manager.BeginExtinction();
+		Press("Extinction");
 		Until(() => SpaceDebrisManager.instance != manager, 600);
 		Assert.False(manager.extinctionInProgress);
 		Assert.Equal("You have been consumed by a sun.", Scene.Field(ui, "m_message").GetValue(ui));

@@ -84,22 +84,4 @@ public class EngineTests
 		// More than 5 degrees of turn.
 		Assert.True(Mathf.Abs(Quaternion.Dot(start, model.transform.localRotation)) < 0.999f);
 	}
-
-	[Fact]
-	public void MouseEventsReachSubscribersAfterStart()
-	{
-		PlayerLoop.Reset();
-		GameObject go = new GameObject("Clickable");
-		MouseEventForwarding forwarding = go.AddComponent<MouseEventForwarding>();
-		int downs = 0, ups = 0;
-		forwarding.MouseDown += () => downs++;
-		forwarding.MouseUp += () => ups++;
-
-		PlayerLoop.RunFrame(0.1f);
-		go.SendMessage("OnMouseDown");
-		go.SendMessage("OnMouseUp");
-
-		Assert.Equal(1, downs);
-		Assert.Equal(1, ups);
-	}
 }

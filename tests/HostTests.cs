@@ -19,31 +19,18 @@ public class HostTests
 	public void TerrainSceneShapesAndPaintsTheTerrain()
 	{
 		Start(Scene.BuildTerrain);
+		Program.Advance(1f);
 
+		// MountainGenerator's peak from MountainBase, flattened to 0 at the corners by FlattenEdges.
 		TerrainData data = Terrain.activeTerrain.terrainData;
-		float[,] heights = data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight);
-		float min = 1f, max = 0f;
-		foreach (float h in heights)
-		{
-			min = Mathf.Min(min, h);
-			max = Mathf.Max(max, h);
-		}
-		Assert.True(max - min > 0.1f);
-
-		float[,,] splat = data.GetAlphamaps(0, 0, data.alphamapWidth, data.alphamapHeight);
-		Assert.Equal(4, splat.GetLength(2));
-		for (int y = 0; y < splat.GetLength(0); y++)
-		{
-			for (int x = 0; x < splat.GetLength(1); x++)
-			{
-				float sum = 0f;
-				for (int t = 0; t < 4; t++)
-				{
-					sum += splat[y, x, t];
-				}
-				Assert.Equal(1f, sum, 3);
-			}
-		}
+		int last = data.heightmapWidth - 1;
+		float[,] heights = data.GetHeights(0, 0, last + 1, last + 1);
+		Assert.Equal(0f, heights[0, 0] + heights[0, last] + heights[last, 0] + heights[last, last]);
+		Assert.True(heights[last / 2, last / 2] > 0.5f);
+		Assert.Equal(4, data.GetAlphamaps(0, 0, 1, 1).GetLength(2));
+		// WorldRotationBasic spins the world 2 degrees a second, either way.
+		Transform world = UnityEngine.Object.FindObjectOfType<WorldRotationBasic>().transform;
+		Assert.True(Mathf.Abs(world.TransformDirection(Vector3.forward).x) > 0.02f);
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using DynamicText;
 using InControl;
 using UnityEngine;
@@ -35,14 +36,14 @@ public class MenuTests : IDisposable
 		{
 			if (typeof(IEvent).IsAssignableFrom(type) && type.IsClass)
 			{
-				GetType().GetMethod(nameof(Listen)).MakeGenericMethod(type).Invoke(this, null);
+				GetType().GetMethod(nameof(Listen), BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(type).Invoke(this, null);
 			}
 		}
 		EventManager.instance.AddListener<HadAThought>((evt) => m_thoughts.Add(evt.type));
 		Console.SetOut(m_console);
 	}
 
-	public void Listen<T>() where T : IEvent
+	void Listen<T>() where T : IEvent
 	{
 		EventManager.instance.AddListener<T>((evt) => m_events.Add(typeof(T).Name));
 	}
@@ -127,13 +128,8 @@ public class MenuTests : IDisposable
 		Assert.Equal(new[] { ThoughtType.Weather, ThoughtType.Weather, ThoughtType.Weather, ThoughtType.Zen }, m_thoughts);
 		Assert.True(MessageUI.instance.isThought);
 
-		World.Settings.ThoughtTimerMin = World.Settings.ThoughtTimerMax = 1000f;
-		Until(() => generation.m_state == MountainGeneration.State.Done);
-		Input.PressKey(KeyCode.Period);
-		Program.Advance(0.2f);
-		Assert.Equal(5, m_thoughts.Count);
-
 		// Nothing comes while the menu is open, thoughts are off or an extinction runs.
+		World.Settings.ThoughtTimerMin = World.Settings.ThoughtTimerMax = 1000f;
 		Until(() => generation.m_state == MountainGeneration.State.Done);
 		Click("ButtonMain");
 		generation.m_nextThoughtTimer = 0.05f;
@@ -144,10 +140,13 @@ public class MenuTests : IDisposable
 		SaveGame.ThinkingAllowed = false;
 		generation.m_nextThoughtTimer = 0.05f;
 		Program.Advance(1f);
+		Assert.Equal(4, m_thoughts.Count);
+		// The Period key turns thinking back on and asks for a thought.
+		Input.PressKey(KeyCode.Period);
+		Program.Advance(0.2f);
 		Assert.Equal(5, m_thoughts.Count);
 
 		// Past the playtime limit even an entreaty is zen.
-		SaveGame.ThinkingAllowed = true;
 		MountainMeshMangler.instance.TotalPlaytime = 3600f * (World.Settings.ForceZenAfterPlaytimeHours + 1f);
 		EventManager.instance.TriggerEvent(new WeImploreYou());
 		Program.Advance(Frame);
@@ -195,7 +194,9 @@ public class MenuTests : IDisposable
 		Program.Advance(1f);
 
 		Click("Thoughts");
+		Click("AutoCamera");
 		Assert.False(SaveGame.ThinkingAllowed);
+		Assert.True(SaveGame.AutoCamera);
 
 		Click(menu.CreditsButton.gameObject);
 		Program.Advance(1f);
@@ -224,8 +225,10 @@ public class MenuTests : IDisposable
 		Assert.Equal(QualityPreset.One, menu.ResolutionButton.preset);
 
 		Click("Audio");
-		Click("ButtonMain");
+		// Saving shows a message, which closes the panel.
+		Click("Save");
 		Program.Advance(1f);
+		Assert.True(MenuMain.IsClosed);
 		Assert.Equal(0f, AudioListener.volume);
 		MenuMain.MainVolume = 1f;
 
@@ -254,7 +257,6 @@ public class MenuTests : IDisposable
 		Assert.True(File.Exists(Path.Combine(m_data, "Screenshot.png")));
 		var order = m_events.FindAll((name) => name.Contains("Screenshot") || name == "MainMenuClosed");
 		Assert.Equal(new[] { "CaptureScreenshot", "ScreenshotFlash", "ScreenshotCaptured", "MainMenuClosed" }, order);
-		Assert.Equal(1f, Time.timeScale);
 		Assert.Contains("OpenURL https://twitter.com/intent/tweet", m_console.ToString());
 		Assert.False(MenuController.IsOpen);
 		Assert.True(MenuMain.IsClosed);

@@ -75,8 +75,9 @@ public class SaveTests
 	static string World()
 	{
 		var mountain = MountainMeshMangler.instance;
+		var snow = (Color)Scene.Field(Weather.instance, "m_snowColor").GetValue(Weather.instance);
 		return TimeSaver.instance.Hour + " " + Seasons.instance.time + " " + Seasons.instance.current + " " + mountain.snowLine + " "
-			+ mountain.TotalPlaytime + " " + Weather.instance.Clouds.cumulusCoverage;
+			+ mountain.snowAccum + " " + mountain.TotalPlaytime + " " + Weather.instance.Clouds.cumulusCoverage + " " + snow.r + " " + snow.g;
 	}
 
 	static string Options()
@@ -95,6 +96,9 @@ public class SaveTests
 		landed[1].SetParent(landed[0], false);
 		Seasons.instance.time = 3.5f * Seasons.instance.DaysPerSeason * TimeSaver.instance.DayLengthInMinutes * 60f;
 		Program.Advance(2f);
+		// A frost's snow builds up on the mountain and tints it.
+		Weather.instance.Plagues.First((p) => p.IsSnowlike).Begin();
+		Until(() => MountainMeshMangler.instance.snowAccum > 0.1f, 600);
 		SaveGame.ThinkingAllowed = false;
 		SaveGame.AutoCamera = true;
 		SaveGame.DevMenu = true;

@@ -53,6 +53,8 @@ public class WorldTests
 		Assert.Equal(16 * s_templateTriangles, mesh.triangles.Length);
 		Assert.Equal(mesh.vertexCount, mesh.colors.Length);
 		Assert.Contains(mesh.colors, (c) => c.r != 0.5f);
+		// Both noise passes bring the land down: its mean height above the sea is about 84, 89 with either skipped.
+		Assert.True(mesh.vertices.Where((v) => v.y > 0f).Average((v) => v.y) < 86f);
 		Assert.Same(mesh, mountain.GetComponent<MeshCollider>().sharedMesh);
 		Assert.True(mountain.heightmap.GetPixelBilinear(0.5f, 0.5f).a > 0f);
 		foreach (string file in new[] { "grmbusosdl.sav", "dhfugqoeofig.sav", "hmhdtzqwpmcv.sav" })
@@ -204,6 +206,12 @@ public class WorldTests
 	{
 		Generate(10f);
 		Weather weather = Weather.instance;
+		// Skies that always rain or snow and fogs that always show.
+		foreach (WeatherSettings s in new[] { weather.SpringSettings, weather.SummerSettings, weather.AutumnSettings, weather.WinterSettings })
+		{
+			s.CloudCoverMin = s.CloudCoverMax = 2f;
+			s.ChanceOfFog = 1f;
+		}
 		Plague frost = weather.Plagues.First((p) => p.IsSnowlike);
 		Plague ash = weather.Plagues.First((p) => p.hasParticles);
 
@@ -212,10 +220,15 @@ public class WorldTests
 		Assert.True(weather.isSnowing);
 		Assert.True(Near(Get<Color>(weather, "m_snowColor"), frost.SnowColor));
 
+		// Particles replace the frost, bring fog and hold off rain and, in winter, snow.
 		ash.Begin();
 		Program.Advance(10f);
 		Assert.False(frost.isActive || weather.snowPlague);
 		Assert.True(ash.isActive);
 		Assert.True(Near(weather.fogTint, ash.FogTint));
+		Assert.True(weather.isFoggy && !weather.isRaining);
+		Seasons.instance.time = 3f * SeasonSeconds;
+		Program.Advance(6f);
+		Assert.False(weather.isSnowing);
 	}
 }
