@@ -5,11 +5,11 @@ namespace Steamworks
 {
 	public struct AppId_t
 	{
-		public uint m_AppId;
+		internal uint m_id;
 
 		public AppId_t(uint id)
 		{
-			m_AppId = id;
+			m_id = id;
 		}
 	}
 
@@ -22,7 +22,7 @@ namespace Steamworks
 
 		public static bool BIsSubscribedApp(AppId_t appId)
 		{
-			return Subscribed.Contains(appId.m_AppId);
+			return Subscribed.Contains(appId.m_id);
 		}
 	}
 }

@@ -43,37 +43,23 @@ namespace UnityEngine
 				i++;
 			Keyframe a = k[i - 1], b = k[i];
 			float dt = b.time - a.time;
-			if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent))
-				return a.value;
 			float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
 			return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * a.outTangent * dt
 				+ (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * b.inTangent * dt;
 		}
 	}
 
-	/// <summary>Curves for the localPosition / localScale components of transforms under the animated object.</summary>
+	/// <summary>Curves for the localScale components of the animated object's own transform.</summary>
 	public partial class AnimationClip : Object
 	{
-		internal List<KeyValuePair<string, string>> m_bindings = new List<KeyValuePair<string, string>>();
+		internal List<int> m_axes = new List<int>();
 		internal List<AnimationCurve> m_curves = new List<AnimationCurve>();
 
-		/// <summary>
-		/// relativePath names a transform below the animated one ("" for itself); propertyName is
-		/// e.g. "localScale.x" or "m_LocalPosition.y". A null curve removes the binding.
-		/// </summary>
+		/// <summary>relativePath is "" (the animated transform); propertyName "localScale.x", ".y" or ".z".</summary>
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
 		{
-			int i = m_bindings.IndexOf(new KeyValuePair<string, string>(relativePath, propertyName));
-			if (i >= 0)
-			{
-				m_bindings.RemoveAt(i);
-				m_curves.RemoveAt(i);
-			}
-			if (curve != null)
-			{
-				m_bindings.Add(new KeyValuePair<string, string>(relativePath, propertyName));
-				m_curves.Add(curve);
-			}
+			m_axes.Add(propertyName[propertyName.Length - 1] - 'x');
+			m_curves.Add(curve);
 		}
 
 		/// <summary>Seconds up to the last key of any curve.</summary>
@@ -107,7 +93,7 @@ namespace UnityEngine
 
 	/// <summary>
 	/// The legacy animation player: holds named states, and Sample() writes the enabled states'
-	/// curves straight onto the transforms (several states blend by weight).
+	/// curves straight onto the transform.
 	/// </summary>
 	public partial class Animation : Behaviour
 	{
@@ -134,45 +120,19 @@ namespace UnityEngine
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			m_states.RemoveAll(s => s.name == newName);
-			m_states.Add(new AnimationState { clip = clip, name = newName, weight = 1f });
+			m_states.Add(new AnimationState { clip = clip, name = newName });
 		}
 
 		public void Sample()
 		{
-			var sums = new Dictionary<KeyValuePair<string, string>, Vector2>();
 			foreach (AnimationState state in m_states)
 			{
-				if (!state.enabled || state.weight <= 0f)
+				if (!state.enabled)
 					continue;
+				Vector3 scale = transform.localScale;
 				for (int i = 0; i < state.clip.m_curves.Count; i++)
-				{
-					var key = state.clip.m_bindings[i];
-					sums.TryGetValue(key, out Vector2 sum);
-					sum.x += state.clip.m_curves[i].Evaluate(state.time) * state.weight;
-					sum.y += state.weight;
-					sums[key] = sum;
-				}
-			}
-			foreach (var entry in sums)
-			{
-				Transform target = entry.Key.Key == "" ? transform : transform.Find(entry.Key.Key);
-				if (target == null)
-					continue;
-				string property = entry.Key.Value.Replace("m_L", "l");
-				float value = entry.Value.x / entry.Value.y;
-				int axis = property.EndsWith(".x") ? 0 : property.EndsWith(".y") ? 1 : 2;
-				if (property.StartsWith("localScale."))
-				{
-					Vector3 scale = target.localScale;
-					scale[axis] = value;
-					target.localScale = scale;
-				}
-				else if (property.StartsWith("localPosition."))
-				{
-					Vector3 position = target.localPosition;
-					position[axis] = value;
-					target.localPosition = position;
-				}
+					scale[state.clip.m_axes[i]] = state.clip.m_curves[i].Evaluate(state.time);
+				transform.localScale = scale;
 			}
 		}
 	}

@@ -78,12 +78,11 @@ namespace UnityEngine
 		public static AudioClip Create(string name, float seconds) { return new AudioClip { name = name, length = seconds }; }
 	}
 
-	/// <summary>Plays for the clip's length / pitch in scaled time, then stops unless it loops.</summary>
+	/// <summary>Plays for the clip's length in scaled time, then stops unless it loops.</summary>
 	public partial class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool isPlaying { get; private set; }
 		/// <summary>Playback position in the clip, in seconds.</summary>
@@ -103,7 +102,7 @@ namespace UnityEngine
 		void Update()
 		{
 			if (!isPlaying) return;
-			time += Time.deltaTime * pitch;
+			time += Time.deltaTime;
 			if (time < clip.length) return;
 			if (loop && clip.length > 0f) time %= clip.length;
 			else Stop();

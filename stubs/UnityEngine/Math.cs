@@ -82,22 +82,21 @@ namespace UnityEngine
 		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z)); }
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z)); }
 
-		/// <summary>Degrees between the two directions, 0..180.</summary>
+		/// <summary>Degrees between the two directions, 0..180; 0 when either is zero.</summary>
 		public static float Angle(Vector3 from, Vector3 to)
 		{
-			float denominator = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < 1e-15f)
+			Vector3 a = from.normalized, b = to.normalized;
+			if (a == zero || b == zero)
 				return 0f;
-			return MathF.Acos(Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f)) * Mathf.Rad2Deg;
+			return MathF.Acos(Mathf.Clamp(Dot(a, b), -1f, 1f)) * Mathf.Rad2Deg;
 		}
 
+		/// <summary>At most maxDistanceDelta along the way to target, never past it.</summary>
 		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
 		{
-			Vector3 to = target - current;
-			float sqDist = to.sqrMagnitude;
-			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta))
-				return target;
-			return current + to / MathF.Sqrt(sqDist) * maxDistanceDelta;
+			Vector3 way = target - current;
+			float length = way.magnitude;
+			return length <= maxDistanceDelta ? target : current + way * (maxDistanceDelta / length);
 		}
 
 		/// <summary>
@@ -134,7 +133,8 @@ namespace UnityEngine
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 
-		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
+		/// <summary>Close enough: the squared distance is below Mathf.CloseSquared.</summary>
+		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < Mathf.CloseSquared; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
 		public override bool Equals(object other) { return other is Vector3 v && x == v.x && y == v.y && z == v.z; }
@@ -280,19 +280,14 @@ namespace UnityEngine
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
 
-		public void SetMinMax(Vector3 min, Vector3 max)
+		public void SetMinMax(Vector3 lo, Vector3 hi)
 		{
-			extents = (max - min) * 0.5f;
-			center = min + extents;
+			center = (lo + hi) * 0.5f;
+			extents = (hi - lo) * 0.5f;
 		}
 
 		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
-
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.center - bounds.extents);
-			Encapsulate(bounds.center + bounds.extents);
-		}
+		public void Encapsulate(Bounds bounds) { SetMinMax(Vector3.Min(min, bounds.min), Vector3.Max(max, bounds.max)); }
 
 		public bool Contains(Vector3 point)
 		{
@@ -321,10 +316,11 @@ namespace UnityEngine
 
 		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
 
+		/// <summary>Close enough, as Vector3 ==, over the four channels.</summary>
 		public static bool operator ==(Color a, Color b)
 		{
-			float r = a.r - b.r, g = a.g - b.g, bl = a.b - b.b, al = a.a - b.a;
-			return r * r + g * g + bl * bl + al * al < 9.99999944E-11f;
+			float dr = a.r - b.r, dg = a.g - b.g, db = a.b - b.b, da = a.a - b.a;
+			return dr * dr + dg * dg + db * db + da * da < Mathf.CloseSquared;
 		}
 
 		public static bool operator !=(Color a, Color b) { return !(a == b); }
@@ -334,10 +330,11 @@ namespace UnityEngine
 
 		public static implicit operator Color32(Color c)
 		{
-			return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+			return new Color32(Channel(c.r), Channel(c.g), Channel(c.b), Channel(c.a));
 		}
 
-		private static byte ToByte(float f) { return (byte)MathF.Round(Mathf.Clamp01(f) * 255f); }
+		/// <summary>0..1 to 0..255, to the nearest step.</summary>
+		static byte Channel(float value) { return (byte)(Mathf.Clamp01(value) * 255f + 0.5f); }
 	}
 
 	public partial struct Color32
@@ -382,6 +379,8 @@ namespace UnityEngine
 		public const float PI = MathF.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
+		/// <summary>Vectors and colours nearer than this, squared, are equal.</summary>
+		internal const float CloseSquared = 1e-9f;
 
 		public static float Sin(float f) { return MathF.Sin(f); }
 		public static float Cos(float f) { return MathF.Cos(f); }
@@ -406,7 +405,7 @@ namespace UnityEngine
 			return current + (target >= current ? maxDelta : -maxDelta);
 		}
 
-		public static float Repeat(float t, float length) { return Clamp(t - MathF.Floor(t / length) * length, 0f, length); }
+		public static float Repeat(float t, float length) { return t - MathF.Floor(t / length) * length; }
 
 		private static int[] s_perm;
 

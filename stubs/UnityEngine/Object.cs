@@ -183,8 +183,8 @@ namespace UnityEngine
 		public string tag { set { m_gameObject.tag = value; } }
 
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
+		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 
 		internal virtual bool enabledSelf { get { return true; } }
@@ -319,24 +319,24 @@ namespace UnityEngine
 			foreach (var c in m_components) if (c is T t) return t;
 			return default(T);
 		}
-		public T GetComponentInChildren<T>(bool includeInactive = false)
+		public T GetComponentInChildren<T>()
 		{
 			var list = new List<T>();
-			Collect(list, includeInactive);
+			Collect(list);
 			return list.Count > 0 ? list[0] : default(T);
 		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		public T[] GetComponentsInChildren<T>()
 		{
 			var list = new List<T>();
-			Collect(list, includeInactive);
+			Collect(list);
 			return list.ToArray();
 		}
-		void Collect<T>(List<T> list, bool includeInactive)
+		void Collect<T>(List<T> list)
 		{
 			// Depth first; objects switched off (activeSelf) are skipped with their children.
-			if (!m_active && !includeInactive) return;
+			if (!m_active) return;
 			foreach (var c in m_components) if (c is T t) list.Add(t);
-			foreach (var child in m_transform.m_children) child.m_gameObject.Collect(list, includeInactive);
+			foreach (var child in m_transform.m_children) child.m_gameObject.Collect(list);
 		}
 		public T GetComponentInParent<T>()
 		{

@@ -20,7 +20,6 @@ namespace UnityEngine
 			Time.unscaledDeltaTime = seconds;
 			Time.deltaTime = seconds * Time.timeScale;
 			Time.time += Time.deltaTime;
-			Time.unscaledTime += seconds;
 			Time.frameCount++;
 
 			var all = s_components.ToArray();
@@ -115,7 +114,7 @@ namespace UnityEngine
 			Input.Clear();
 			Time.timeScale = 1f;
 			Time.frameCount = 0;
-			Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
+			Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0f;
 			Resources.s_assets.Clear();
 		}
 	}
@@ -125,7 +124,6 @@ namespace UnityEngine
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float time { get; internal set; }
-		public static float unscaledTime { get; internal set; }
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; } = 0.02f;
@@ -133,26 +131,23 @@ namespace UnityEngine
 
 	public enum KeyCode { Period, BackQuote }
 
-	/// <summary>Keys, axes and mouse buttons as the host sets them.</summary>
+	/// <summary>Keys and mouse buttons as the host sets them; the mouse never moves.</summary>
 	public static partial class Input
 	{
 		static readonly Dictionary<KeyCode, int> s_keyFrames = new Dictionary<KeyCode, int>();
-		static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
 		static readonly bool[] s_mouse = new bool[3];
 
 		/// <summary>The key is down during the next frame only.</summary>
 		public static void PressKey(KeyCode key) { s_keyFrames[key] = Time.frameCount + 1; }
-		public static void SetAxis(string axisName, float value) { s_axes[axisName] = value; }
 		public static void SetMouseButton(int button, bool down) { s_mouse[button] = down; }
 		internal static void Clear()
 		{
 			s_keyFrames.Clear();
-			s_axes.Clear();
 			Array.Clear(s_mouse, 0, s_mouse.Length);
 		}
 
 		public static bool GetKeyDown(KeyCode key) { return s_keyFrames.TryGetValue(key, out int f) && f == Time.frameCount; }
-		public static float GetAxis(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
+		public static float GetAxis(string axisName) { return 0f; }
 		public static bool GetMouseButton(int button) { return s_mouse[button]; }
 		public static bool anyKey
 		{
@@ -173,14 +168,14 @@ namespace UnityEngine
 	public static partial class Application
 	{
 		public static int targetFrameRate { get; set; } = -1;
-		/// <summary>GAME_DATA_DIR, else ~/.config/unity3d/company/product; created if missing.</summary>
+		/// <summary>GAME_DATA_DIR, else ~/.living-mountain; created if missing.</summary>
 		public static string persistentDataPath
 		{
 			get
 			{
 				string path = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
 				if (string.IsNullOrEmpty(path))
-					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", "DefaultCompany", "Game");
+					path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".living-mountain");
 				Directory.CreateDirectory(path);
 				return path;
 			}
@@ -255,6 +250,5 @@ namespace UnityEngine.SceneManagement
 
 		/// <summary>At the end of the frame every object is destroyed and the scene built again.</summary>
 		public static void LoadScene(int sceneBuildIndex) { PlayerLoop.s_loadScene = true; }
-		public static void LoadScene(string sceneName) { PlayerLoop.s_loadScene = true; }
 	}
 }

@@ -44,28 +44,16 @@ namespace UnityEngine.UI
 	/// <summary>Rebuilt by the player loop (OnPopulateMesh) in each frame it is active, enabled and dirty.</summary>
 	public abstract partial class Graphic : MonoBehaviour
 	{
-		static Material s_defaultMaterial;
-
-		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] Material m_Material;
+		Color m_color = Color.white;
+		Material m_material;
 		[NonSerialized] internal bool m_dirty = true;
 		[NonSerialized] readonly VertexHelper m_vertexHelper = new VertexHelper();
 
 		/// <summary>What the last rebuild produced.</summary>
 		public VertexHelper vertexHelper { get { return m_vertexHelper; } }
 
-		public Color color { get { return m_Color; } set { m_Color = value; m_dirty = true; } }
-
-		public virtual Material material
-		{
-			get
-			{
-				if (m_Material != null) return m_Material;
-				if (s_defaultMaterial == null) s_defaultMaterial = new Material((Shader)null) { name = "Default UI Material" };
-				return s_defaultMaterial;
-			}
-			set { m_Material = value; m_dirty = true; }
-		}
+		public Color color { get { return m_color; } set { m_color = value; m_dirty = true; } }
+		public virtual Material material { get { return m_material; } set { m_material = value; m_dirty = true; } }
 		public virtual Material materialForRendering { get { return material; } }
 
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
