@@ -1239,6 +1239,11 @@ public class FloraManager : MonoBehaviour
 					continue;
 				}
 
+				if(m_trees[i,j])
+				{
+					continue;
+				}
+
 				float tx = x - hg + hg * 2.0f * UnityEngine.Random.value;
 				float tz = z - hg + hg * 2.0f * UnityEngine.Random.value;
 

@@ -132,7 +132,7 @@ public class MenuController : MonoBehaviour {
 
 		EventManager.instance.AddListener<DevsOnlyToggled>( (evt)=>{
 			if( !m_messageActive ) {
-				if (!ButtonMain.open && !ButtonDevsOnly.open) {
+				if (!ButtonMain.open && !ButtonSaecrets.open && !ButtonDevsOnly.open) {
 					ButtonDevsOnly.enabled = DevsOnlyMenu.unlocked;
 				}
 			}

@@ -183,6 +183,9 @@ public class MenuMain : MonoBehaviour {
 			if (extinctionIsAvailable) {
 				EverythingButton.down = FacebookButton.item;
 				FacebookButton.up = EverythingButton.item;
+			} else if (ResolutionButton.gameObject.activeInHierarchy) {
+				ResolutionButton.down = FacebookButton.item;
+				FacebookButton.up = ResolutionButton.item;
 			} else {
 				QualityButton.down = FacebookButton.item;
 				FacebookButton.up = QualityButton.item;
@@ -270,7 +273,7 @@ public class MenuMain : MonoBehaviour {
 			if( m_positionLerp.done ) {
 				// The capture waits until the slide-out ends so the menu stays out of the image.
 				if (m_bScreenshotInProgress) {
-					Application.CaptureScreenshot("Screenshot.png");
+					Application.CaptureScreenshot(ScreenshotPath);
 					EventManager.instance.QueueEvent( new ScreenshotFlash() );
 
 					m_screenShotWait = 1f;

@@ -26,9 +26,17 @@ public class MeshGraphic : Graphic {
 		if (material != null) {
 			if (renderMaterial == null) {
 				renderMaterial = Instantiate(material);
+				SetMaterialDirty();
 			}
 			renderMaterial.SetFloat(id, value);
 		}
+	}
+
+	protected override void OnDestroy() {
+		if (renderMaterial != null) {
+			Destroy(renderMaterial);
+		}
+		base.OnDestroy();
 	}
 
 	private void BuildStream() {

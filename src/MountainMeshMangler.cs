@@ -650,10 +650,10 @@ public class MountainMeshMangler : MonoBehaviour {
         }
       }
       lastY = curY;
+      // The reveal advances 0.5 per scaled second of frame time, about 2 s in all when animated.
+      reveal += Time.deltaTime * 0.5f;
       if (AnimateMangling) {
         m_mesh.colors = colors;
-        // The reveal advances 0.5 per scaled second, about 2 s in all.
-        reveal += Time.deltaTime * 0.5f;
         MaterialProperties.SetMaterialFloat(MountainRenderer, MaterialProperties.MountainColorReveal, reveal);
         yield return null;
       }
@@ -760,7 +760,7 @@ public class MountainMeshMangler : MonoBehaviour {
           // original bottom. The curve, read at the normalised distance from zero, blends toward
           // it. E.g. top 100, pVal 0.5, curve 0.2 and y 40 give 50 * 0.2 + 40 * 0.8 = 42.
           float diffY = v.y > 0 ? pVal * m_originalBounds.max.y : pVal * m_originalBounds.min.y;
-          float normalizedHeight = v.y > 0 ? CoolStuff.Map(v.y, 0, m_originalBounds.max.y, 0, 1) : CoolStuff.Map(v.y, 0, m_originalBounds.min.y, 0, 1);
+          float normalizedHeight = v.y >= 0 ? CoolStuff.Map(v.y, 0, m_originalBounds.max.y, 0, 1) : CoolStuff.Map(v.y, 0, m_originalBounds.min.y, 0, 1);
           float curveFactor = perlinCurve.Evaluate(normalizedHeight);
           float transformedY = diffY * curveFactor + curY * (1 - curveFactor);
           verts[i].y = transformedY;

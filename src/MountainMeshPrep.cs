@@ -14,7 +14,7 @@ public static class MountainMeshPrep {
 	public static Vector2[] uv;
 	public static Vector2[] uv2;
 	public static Bounds bounds;
-	public static bool complete = false;
+	public static volatile bool complete = false;
 
 	private static Bounds originalBounds;
 
@@ -99,7 +99,7 @@ public static class MountainMeshPrep {
 			float modifyScaleUp = CoolStuff.Map(perlin, 0, 1, -50, 150);
 			// Height is scaled against the template's bounds on each side of zero, so y = 0 gives
 			// 0 and either extreme gives 1.
-			float normalized = (v.y > 0) ?
+			float normalized = (v.y >= 0) ?
 				CoolStuff.Map(v.y, 0, originalBounds.max.y, 0, 1) :
 				CoolStuff.Map(v.y, 0, originalBounds.min.y, 0, 1);
 
@@ -146,7 +146,7 @@ public static class MountainMeshPrep {
 				perlin * originalBounds.max.y :
 				perlin * originalBounds.min.y;
 
-			float normalized = (v.y > 0) ?
+			float normalized = (v.y >= 0) ?
 				CoolStuff.Map(v.y, 0, originalBounds.max.y, 0, 1) :
 				CoolStuff.Map(v.y, 0, originalBounds.min.y, 0, 1);
 			float perlinValue = perlinCurve.Evaluate(normalized);

@@ -10,10 +10,9 @@ public class MouseEventForwarding : MonoBehaviour {
     public Action MouseUp;
 
     /// <summary>
-    /// The no-op subscribers let the callbacks invoke without null checks. A mouse event before
-    /// Start still finds these null.
+    /// The no-op subscribers let the callbacks invoke without null checks.
     /// </summary>
-    void Start() {
+    void Awake() {
         MouseDown += EmptyHandler;
         MouseDrag += EmptyHandler;
         MouseEnter += EmptyHandler;

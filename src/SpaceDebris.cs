@@ -550,6 +550,17 @@ public class SpaceDebris : MonoBehaviour
 		parentId = -1;
 	}
 
+	/// <summary>
+	/// A child that dies or is uprooted leaves its parent's list.
+	/// </summary>
+	private void LeaveParent()
+	{
+		if (parentId > 0)
+		{
+			m_transform.parent.GetComponentInParent<SpaceDebris>().m_children.Remove(this);
+		}
+	}
+
 	private void ReleaseChildren()
 	{
 		for(int i = 0; i < m_children.Count; ++i)
@@ -582,6 +593,7 @@ public class SpaceDebris : MonoBehaviour
 		m_bImpacted = false;
 		m_bHovering = true;
 		
+		LeaveParent();
 		parentId = -1;
 		m_transform.parent = null;
 		EventManager.instance.TriggerEvent(new SpaceDebrisUprooted(this));
@@ -1038,6 +1050,7 @@ public class SpaceDebris : MonoBehaviour
 		}
 
 		ReleaseChildren();
+		LeaveParent();
 
 		EventManager.instance.TriggerEvent(new SpaceDebrisDestroyed(this));
 	}

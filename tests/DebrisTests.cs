@@ -159,6 +159,18 @@ public class DebrisTests
 		Assert.Equal(MountainMeshMangler.instance.transform, upper.transform.parent);
 		Program.Advance(2f);
 		Assert.False(lower);
+
+		// A piece dying, or lifted off, leaves its parent's list.
+		SpaceDebris bottom = Drop("Bomb", 60f);
+		var children = (List<SpaceDebris>)Scene.Field(bottom, "m_children").GetValue(bottom);
+		Drop("Clock", 60f, bottom.id).Die();
+		Assert.Empty(children);
+		Program.Advance(2f);
+		SpaceDebris lifted = Drop("Clock", 60f, bottom.id);
+		Mouse(lifted, true);
+		Program.Advance(1.5f);
+		Assert.Equal(-1, lifted.parentId);
+		Assert.Empty(children);
 	}
 
 	[Fact]

@@ -31,6 +31,8 @@ public class EngineTests
 		Assert.Equal(32 * 3, MountainMeshPrep.triangles.Length);
 		Assert.Equal(25, MountainMeshPrep.vertices.Length);
 		Assert.Equal(25, MountainMeshPrep.uv2.Length);
+		// The base lies at height 0, the template's lowest: it keeps a height.
+		Assert.DoesNotContain(MountainMeshPrep.vertices, (v) => float.IsNaN(v.y));
 		// Taken, as the mountain takes it, so the next scene prepares its own.
 		MountainMeshPrep.vertices = null;
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -71,6 +72,17 @@ public class WorldTests
 		Assert.Equal(2, floats.Length);
 		Assert.All(floats, (r) => Assert.Equal(r.scale, r.GetComponentInChildren<Renderer>().transform.localScale));
 		Assert.All(floats, (r) => Assert.NotEqual(Vector3.zero, r.scale));
+
+		// Unanimated, the mountain is made at its Start, in a few frames.
+		PlayerLoop.Reset();
+		Scene.Build();
+		MountainMeshMangler.instance.AnimateMangling = false;
+		UnityEngine.Object.FindObjectOfType<MountainGeneration>().enabled = false;
+		var run = new Thread(() => Program.Advance(1f)) { IsBackground = true };
+		run.Start();
+		Assert.True(run.Join(60000));
+		Assert.True(MountainMeshMangler.instance.generated);
+		Assert.True(FloraManager.instance.m_totalTrees > 0);
 	}
 
 	[Fact]
@@ -97,6 +109,21 @@ public class WorldTests
 		Assert.True(after > before);
 		Program.Advance(2f);
 		Assert.True(flora.m_totalTrees <= after);
+
+		// A spring with fewer than ten trees left plants anew around the survivors.
+		SweetFlora[] survivors = trees.Cast<SweetFlora>().Where((t) => t != null).Take(9).ToArray();
+		foreach (SweetFlora tree in trees.Cast<SweetFlora>().Where((t) => t != null))
+		{
+			bool survives = survivors.Contains(tree);
+			tree.Setup(tree.gridX, tree.gridZ, survives ? 1e6f : 1f, survives ? 0.1f : 0.99f, 0f, 0f, 0f);
+		}
+		Program.Advance(3f);
+		Seasons.instance.time = 8f * SeasonSeconds;
+		Program.Advance(10f);
+		Assert.True(flora.m_totalTrees > 10);
+		Assert.All(survivors, (t) => Assert.Same(t, trees[t.gridX, t.gridZ]));
+		Assert.Equal(flora.m_totalTrees, trees.Cast<SweetFlora>().Count((t) => t != null));
+		Assert.Equal(flora.m_totalTrees + flora.m_totalPlants, UnityEngine.Object.FindObjectsOfType<SweetFlora>().Length);
 
 		Quality.preset = QualityPreset.Three;
 		foreach (QualityPreset preset in new[] { QualityPreset.One, QualityPreset.Three, QualityPreset.Two })

@@ -55,6 +55,8 @@ namespace UnityEngine.UI
 		public Color color { get { return m_color; } set { m_color = value; m_dirty = true; } }
 		public virtual Material material { get { return m_material; } set { m_material = value; m_dirty = true; } }
 		public virtual Material materialForRendering { get { return material; } }
+		public virtual void SetMaterialDirty() { m_dirty = true; }
+		protected virtual void OnDestroy() { }
 
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 
