@@ -771,18 +771,18 @@ public class FloraManager : MonoBehaviour
 		float lifeSpan = newFlora.Info.ChooseLifeSpan();
 		// The child keeps 80% of the parent's value and takes 20% of its own. For example, a
 		// chosen life span of 5 with a parent's 10 gives 5 × 0.2 + 10 × 0.8 = 9.
-		lifeSpan = (lifeSpan * 0.19999999f) + (parent.lifeSpan * 0.8f);
+		lifeSpan = (lifeSpan * (1.0f - 0.8f)) + (parent.lifeSpan * 0.8f);
 
 		float vv = Mountain.getValVariation(newFlora.position);
-		vv = (vv * 0.19999999f) + (parent.valueVariation * 0.8f);
+		vv = (vv * (1.0f - 0.8f)) + (parent.valueVariation * 0.8f);
 
 		// This is divided by 360, as at every other Setup call, so it blends in the same units as
 		// parent.hueVariation.
 		float hv = Mountain.getHueVariation(newFlora.position) / 360.0f;
-		hv = (hv * 0.19999999f) + (parent.hueVariation * 0.8f);
+		hv = (hv * (1.0f - 0.8f)) + (parent.hueVariation * 0.8f);
 
 		float sv = Mountain.getSatVariation(newFlora.position);
-		sv = (sv * 0.19999999f) + (parent.saturationVariation * 0.8f);
+		sv = (sv * (1.0f - 0.8f)) + (parent.saturationVariation * 0.8f);
 
 		newFlora.Setup(gx, gz, lifeSpan, age, hv, vv, sv);
 	}

@@ -565,9 +565,8 @@ public class Weather : MonoBehaviour
 		if (!MountainMeshMangler.instance.generated)
 			return;
 
-		// 0.17453292 rad is 10 degrees. The wind turns at most 10 degrees per second and changes
-		// length by at most 0.1 per frame.
-		float rotSpeed = 0.17453292f * Time.deltaTime;
+		// The wind turns at most 10 degrees per second and changes length by at most 0.1 per frame.
+		float rotSpeed = 10.0f * Mathf.Deg2Rad * Time.deltaTime;
 		m_windVelocity = Vector3.RotateTowards(m_windVelocity, m_toWindVelocity, rotSpeed, 0.1f );
 		Clouds.windVelocity = m_windVelocity;
 		DirectionalWind.rotation = Quaternion.LookRotation(m_windVelocity.normalized, Vector3.up);
