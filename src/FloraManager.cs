@@ -387,7 +387,7 @@ public class FloraManager : MonoBehaviour
 
 		if((rgx >= 0 && rgx < m_gridSizeX) && (rgz >= 0 && rgz < m_gridSizeZ))
 		{
-			m_rocks[(int)rock.gridLocation.x, (int)rock.gridLocation.y] = rock;
+			m_rocks[rgx, rgz] = rock;
 			m_totalRocks++;
 		}
 		else

@@ -43,7 +43,7 @@ public class Gramophone : ThingBehavior
 
 			voice = World.Sound.PlayGramophoneSong();
 		}
-		else if (voice != null)
+		else
 		{
 			voice.Stop(VoiceStopMode.WithFadeOut);
 			voice = null;

@@ -33,8 +33,8 @@ public class MountainGenerator : MonoBehaviour
 			for(int y = 0; y < terrainData.heightmapHeight; y++)
 			{
 				// Ratios run from 0 up to just under 1, for example 256 of 513 gives about 0.499.
-				float xRatio = (float)x / (float)terrainData.heightmapWidth; 
-				float yRatio = (float)y / (float)terrainData.heightmapHeight;				
+				float xRatio = (float)x / terrainData.heightmapWidth; 
+				float yRatio = (float)y / terrainData.heightmapHeight;				
 				
 				heights[x,y] = MountainBase.GetPixelBilinear(xRatio, yRatio).grayscale;				
 			}
@@ -55,8 +55,8 @@ public class MountainGenerator : MonoBehaviour
 		{
 			for(int y = 0; y < terrainData.heightmapHeight; y++)
 			{
-				float xRatio = (float)x / (float)terrainData.heightmapWidth; 
-				float yRatio = (float)y / (float)terrainData.heightmapHeight;				
+				float xRatio = (float)x / terrainData.heightmapWidth; 
+				float yRatio = (float)y / terrainData.heightmapHeight;				
 				
 				float edgeColour = FlattenEdges.GetPixelBilinear(xRatio, yRatio).grayscale;	
 				

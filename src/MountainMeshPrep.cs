@@ -194,14 +194,11 @@ public static class MountainMeshPrep {
 			int v1 = tris[t + 1];
 			int v2 = tris[t + 2];
 
-			Edge f = findEdge(edges, v0, v1);
-			if (f == null)
+			if (findEdge(edges, v0, v1) == null)
 				edges.Add(new Edge(v0, v1));
-			f = findEdge(edges, v1, v2);
-			if (f == null)
+			if (findEdge(edges, v1, v2) == null)
 				edges.Add(new Edge(v1, v2));
-			f = findEdge(edges, v2, v0);
-			if (f == null)
+			if (findEdge(edges, v2, v0) == null)
 				edges.Add(new Edge(v2, v0));
 		}
 		return edges;
@@ -231,25 +228,21 @@ public static class MountainMeshPrep {
 			int vi1 = triangles[t + 1];
 			int vi2 = triangles[t + 2];
 
-			int nvi0 = vi0;
-			int nvi1 = vi1;
-			int nvi2 = vi2;
-
 			Edge e01 = findEdge(edges, vi0, vi1);
 			Edge e12 = findEdge(edges, vi1, vi2);
 			Edge e20 = findEdge(edges, vi2, vi0);
 
 			// Only vertices referenced by a triangle are copied. Any others stay zero in the new
 			// arrays.
-			newVerts[nvi0] = vertices[vi0];
-			newVerts[nvi1] = vertices[vi1];
-			newVerts[nvi2] = vertices[vi2];
-			newUVs[nvi0] = uv[vi0];
-			newUVs[nvi1] = uv[vi1];
-			newUVs[nvi2] = uv[vi2];
-			newUV2s[nvi0] = uv2[vi0];
-			newUV2s[nvi1] = uv2[vi1];
-			newUV2s[nvi2] = uv2[vi2];
+			newVerts[vi0] = vertices[vi0];
+			newVerts[vi1] = vertices[vi1];
+			newVerts[vi2] = vertices[vi2];
+			newUVs[vi0] = uv[vi0];
+			newUVs[vi1] = uv[vi1];
+			newUVs[vi2] = uv[vi2];
+			newUV2s[vi0] = uv2[vi0];
+			newUV2s[vi1] = uv2[vi1];
+			newUV2s[vi2] = uv2[vi2];
 
 			if (e01.vm == 0) {
 				e01.vm = vIndex++;
@@ -273,16 +266,16 @@ public static class MountainMeshPrep {
 			}
 
 			// The three corner triangles and the centre one keep the original winding order.
-			newTris[tIndex++] = nvi0;
+			newTris[tIndex++] = vi0;
 			newTris[tIndex++] = e01.vm;
 			newTris[tIndex++] = e20.vm;
 
 			newTris[tIndex++] = e01.vm;
-			newTris[tIndex++] = nvi1;
+			newTris[tIndex++] = vi1;
 			newTris[tIndex++] = e12.vm;
 
 			newTris[tIndex++] = e12.vm;
-			newTris[tIndex++] = nvi2;
+			newTris[tIndex++] = vi2;
 			newTris[tIndex++] = e20.vm;
 
 			newTris[tIndex++] = e01.vm;

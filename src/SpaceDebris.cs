@@ -740,7 +740,6 @@ public class SpaceDebris : MonoBehaviour
 
 						ray = new Ray(end, normalizedDir);
 						var hitCol = hit.collider;
-						var hitPoint = hit.point;
 						var hitTransform = hit.transform;
 
 						if (!hitCol.Raycast(ray, out hit, 10000.0f))

@@ -477,7 +477,7 @@ public class Weather : MonoBehaviour
 		writer.Write( m_toWindVelocity );
 		writer.Write( m_windShiftTimer );
 		writer.Write( m_weatherChangeThreshold );
-		writer.Write( m_lastFogCurve ); ;
+		writer.Write( m_lastFogCurve );
 		writer.Write( m_fogChance );
 		writer.Write( m_fogScale );
 
