@@ -63,8 +63,8 @@ public class FloraData : ScriptableObject {
 	}
 
 
-	public SweetRockInfo GetRockInfo(string names){
-		return GetInfo(Rocks, names);
+	public SweetRockInfo GetRockInfo(string name){
+		return GetInfo(Rocks, name);
 	}
 	public void ChooseRockTypes(int howMany, List<string> names){
 		ChooseTypes(Rocks, howMany, names);

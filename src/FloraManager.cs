@@ -274,8 +274,8 @@ public class FloraManager : MonoBehaviour
 	void ReadList(BinaryReader reader, List<string> toList)
 	{
 		toList.Clear();
-		int l = reader.ReadInt32();
-		for(int i = 0; i < l; i++)
+		int count = reader.ReadInt32();
+		for(int i = 0; i < count; i++)
 		{
 			toList.Add(reader.ReadString());
 		}
@@ -287,7 +287,7 @@ public class FloraManager : MonoBehaviour
 
 		writer.Write(m_lastSeedCycle);
 
-		List<SweetFlora> floraArray = new List<SweetFlora>();
+		List<SweetFlora> floraList = new List<SweetFlora>();
 
 		for(int i = 0; i < m_gridSizeX; i++)
 		{
@@ -295,19 +295,19 @@ public class FloraManager : MonoBehaviour
 		    {
 		    	if(m_trees[i,j] != null)
 		    	{
-		    		floraArray.Add(m_trees[i,j]);
+		    		floraList.Add(m_trees[i,j]);
 		    	}
 
 				if(m_plants[i,j] != null)
 		    	{
-		    		floraArray.Add(m_plants[i,j]);
+		    		floraList.Add(m_plants[i,j]);
 		    	}
 			}
 		}
 
-		writer.Write(floraArray.Count);
+		writer.Write(floraList.Count);
 
-		foreach(var f in floraArray)
+		foreach(var f in floraList)
 		{
 			SweetFlora.Serialize(writer, f);
 		}
@@ -804,20 +804,20 @@ public class FloraManager : MonoBehaviour
 
 			for(int j = 0; j < m_gridSizeZ; j++)
 			{
-				var flora1 = m_trees[i,j];
-				var flora2 = m_plants[i,j];
+				var tree = m_trees[i,j];
+				var plant = m_plants[i,j];
 
 
 				// Any tree or plant whose position lies inside dbounds dies, whichever cell is
 				// nearest.
-				if(flora1 && dbounds.Contains(flora1.position))
+				if(tree && dbounds.Contains(tree.position))
 				{
-					flora1.Die();
+					tree.Die();
 				}
 
-				if(flora2 && dbounds.Contains(flora2.position))
+				if(plant && dbounds.Contains(plant.position))
 				{
-					flora2.Die();
+					plant.Die();
 				}
 
 				float dSq = ((wpos.x - x) * (wpos.x - x)) + ((wpos.z - z) * (wpos.z - z));
@@ -1071,18 +1071,18 @@ public class FloraManager : MonoBehaviour
 				SampleHeightmap(tx, tz, out height, out slope);
 				// Rocks need saturation noise below 0.2, the opposite end of the range from trees
 				// and plants.
-				float easep = Mountain.getSatNoise(new Vector3(tx, height, tz));
+				float saturation = Mountain.getSatNoise(new Vector3(tx, height, tz));
 
 
-				string msg = "PlaceRocks at (" + i + ", " + j + "):\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + easep;
+				string msg = "PlaceRocks at (" + i + ", " + j + "):\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + saturation;
 
 				// choose rock
-				if(easep < 0.2f)
+				if(saturation < 0.2f)
 				{
 					var rockName = CoolStuff.Any(RockTypes);
-					var rock = Settings.GetRockInfo(rockName);
+					var rockInfo = Settings.GetRockInfo(rockName);
 
-					if(slope <= rock.PlacementSlopeMax && height >= rock.PlacementHeightMin && height <= rock.PlacementHeightMax)
+					if(slope <= rockInfo.PlacementSlopeMax && height >= rockInfo.PlacementHeightMin && height <= rockInfo.PlacementHeightMax)
 					{
 						Vector3 position;
 
@@ -1090,9 +1090,9 @@ public class FloraManager : MonoBehaviour
 						{
 							Quaternion rotation = Quaternion.AngleAxis(UnityEngine.Random.value * 360.0f, Vector3.up);
 
-							int modelIndex = UnityEngine.Random.Range(0, rock.Models.Count);
+							int modelIndex = UnityEngine.Random.Range(0, rockInfo.Models.Count);
 
-							var newRock = CreateRock(rock, modelIndex, position, rotation, Mountain.getHueVariation(position) / 360.0f, Mountain.getSatVariation(position), Mountain.getValVariation(position));
+							var newRock = CreateRock(rockInfo, modelIndex, position, rotation, Mountain.getHueVariation(position) / 360.0f, Mountain.getSatVariation(position), Mountain.getValVariation(position));
 							var scale = Vector3.one;
 
 							// A rock next to an earlier one takes 0.7 of its neighbour's scale,
@@ -1153,7 +1153,7 @@ public class FloraManager : MonoBehaviour
 
 					// find sub-ocean position to use for floating rocks
 					Vector3 position;
-					if(height > 0.2f && easep > kTreeSaturationThreshold)
+					if(height > 0.2f && saturation > kTreeSaturationThreshold)
 					{
 						if(MountainPosition(tx, tz, -1.0f, Vector3.up, out position))
 						{
@@ -1249,10 +1249,10 @@ public class FloraManager : MonoBehaviour
 
 				float height, slope;
 				SampleHeightmap(tx, tz, out height, out slope);
-				float easep = Mountain.getSatNoise(new Vector3(tx, height, tz));
+				float saturation = Mountain.getSatNoise(new Vector3(tx, height, tz));
 
 				// choose tree
-				if(easep > kTreeSaturationThreshold)
+				if(saturation > kTreeSaturationThreshold)
 				{
 					var treeName = CoolStuff.Any(TreeTypes);
 					var treeInfo = Settings.GetTreeInfo(treeName);
@@ -1347,9 +1347,9 @@ public class FloraManager : MonoBehaviour
 				// Otherwise it uses the cell point and the same saturation test as seeding.
 				SweetFlora tree = m_trees[i,j];
 				var plantName = CoolStuff.Any(PlantTypes);
-				var plant = Settings.GetPlantInfo(plantName);
+				var plantInfo = Settings.GetPlantInfo(plantName);
 
-				if(plant == null)
+				if(plantInfo == null)
 				{
 					continue;
 				}
@@ -1360,13 +1360,13 @@ public class FloraManager : MonoBehaviour
 					float height, slope;
 					SampleHeightmap(tree.position.x, tree.position.z, out height, out slope);
 
-					if(slope <= plant.PlacementSlopeMax && height >= plant.PlacementHeightMin && height <= plant.PlacementHeightMax)
+					if(slope <= plantInfo.PlacementSlopeMax && height >= plantInfo.PlacementHeightMin && height <= plantInfo.PlacementHeightMax)
 					{
-						int modelIndex = UnityEngine.Random.Range(0, plant.Models.Count);
-						var newPlant = PlacePlant(tree.position.x, tree.position.z, height, plant, modelIndex);
+						int modelIndex = UnityEngine.Random.Range(0, plantInfo.Models.Count);
+						var newPlant = PlacePlant(tree.position.x, tree.position.z, height, plantInfo, modelIndex);
 						if(newPlant)
 						{
-							newPlant.Setup(i, j, plant.ChooseLifeSpan(), UnityEngine.Random.Range(startAgeMin, startAgeMax), Mountain.getHueVariation(newPlant.position) / 360.0f, Mountain.getValVariation(newPlant.position), Mountain.getSatVariation(newPlant.position));
+							newPlant.Setup(i, j, plantInfo.ChooseLifeSpan(), UnityEngine.Random.Range(startAgeMin, startAgeMax), Mountain.getHueVariation(newPlant.position) / 360.0f, Mountain.getValVariation(newPlant.position), Mountain.getSatVariation(newPlant.position));
 
 							m_plants[i,j] = newPlant;
 						}
@@ -1383,13 +1383,13 @@ public class FloraManager : MonoBehaviour
 
 					if(easep < 0.3f)
 					{
-						if(slope <= plant.PlacementSlopeMax && height >= plant.PlacementHeightMin && height <= plant.PlacementHeightMax)
+						if(slope <= plantInfo.PlacementSlopeMax && height >= plantInfo.PlacementHeightMin && height <= plantInfo.PlacementHeightMax)
 						{
-							int modelIndex = UnityEngine.Random.Range(0, plant.Models.Count);
-							var newPlant = PlacePlant(px, pz, height, plant, modelIndex);
+							int modelIndex = UnityEngine.Random.Range(0, plantInfo.Models.Count);
+							var newPlant = PlacePlant(px, pz, height, plantInfo, modelIndex);
 							if(newPlant)
 							{
-								newPlant.Setup(i, j, plant.ChooseLifeSpan(), UnityEngine.Random.Range(startAgeMin, startAgeMax), Mountain.getHueVariation(newPlant.position) / 360.0f, Mountain.getValVariation(newPlant.position), Mountain.getSatVariation(newPlant.position));
+								newPlant.Setup(i, j, plantInfo.ChooseLifeSpan(), UnityEngine.Random.Range(startAgeMin, startAgeMax), Mountain.getHueVariation(newPlant.position) / 360.0f, Mountain.getValVariation(newPlant.position), Mountain.getSatVariation(newPlant.position));
 
 								m_plants[i,j] = newPlant;
 							}

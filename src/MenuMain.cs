@@ -125,11 +125,11 @@ public class MenuMain : MonoBehaviour {
 
 		// When Steam reports a subscription to that app, the Everything button is hidden and every
 		// navigation link to it is skipped. This keeps focus from landing on a hidden item.
-		bool extinctionIsAvailable = true;
+		bool everythingIsAvailable = true;
 
 		if (SteamManager.Initialized && Steamworks.SteamApps.BIsSubscribedApp( new Steamworks.AppId_t(582270))) {
 			EverythingButton.gameObject.SetActive(false);
-			extinctionIsAvailable = false;
+			everythingIsAvailable = false;
 		}
 
 		SaveButton.down = ThoughtsToggle.item;
@@ -146,7 +146,7 @@ public class MenuMain : MonoBehaviour {
 
 		CreditsButton.up = AudioToggle.item;
 
-		if (extinctionIsAvailable) {
+		if (everythingIsAvailable) {
 			CreditsButton.right = EverythingButton.item;
 			EverythingButton.left = CreditsButton.item;
 		}
@@ -161,7 +161,7 @@ public class MenuMain : MonoBehaviour {
 
 			ResolutionButton.left = AutoCameraToggle.item;
 
-			if (extinctionIsAvailable) {
+			if (everythingIsAvailable) {
 				ResolutionButton.down = EverythingButton.item;
 				EverythingButton.up = ResolutionButton.item;
 			}
@@ -171,7 +171,7 @@ public class MenuMain : MonoBehaviour {
 			ResolutionButton.MainButton.OnPress += ToggleResolution;
 
 		} else {
-			if (extinctionIsAvailable) {
+			if (everythingIsAvailable) {
 				QualityButton.down = EverythingButton.item;
 				EverythingButton.up = QualityButton.item;
 			}
@@ -180,7 +180,7 @@ public class MenuMain : MonoBehaviour {
 
 		if (TwitterButton.gameObject.activeInHierarchy) {
 
-			if (extinctionIsAvailable) {
+			if (everythingIsAvailable) {
 				EverythingButton.down = FacebookButton.item;
 				FacebookButton.up = EverythingButton.item;
 			} else if (ResolutionButton.gameObject.activeInHierarchy) {

@@ -496,12 +496,12 @@ public class MountainMeshMangler : MonoBehaviour {
 
   IEnumerator MangleMesh() {
 
-    Mesh m_mesh = MountainTop.mesh;
+    Mesh mesh = MountainTop.mesh;
 
     // Prep may already have been started elsewhere. It is only begun when it holds no vertices,
     // then awaited.
     if (MountainMeshPrep.vertices == null) {
-      MountainMeshPrep.Begin(m_mesh, PerlinBlendFirst, PerlinBlendNormals);
+      MountainMeshPrep.Begin(mesh, PerlinBlendFirst, PerlinBlendNormals);
     }
 
     Texture2D topHeights = Resources.Load<Texture2D>("Mountain/" + MountainTopHeights);
@@ -512,33 +512,33 @@ public class MountainMeshMangler : MonoBehaviour {
     }
 
     // Each array is handed to the mesh and then cleared, so the prep statics stop holding it.
-    m_mesh.vertices = MountainMeshPrep.vertices;
+    mesh.vertices = MountainMeshPrep.vertices;
     MountainMeshPrep.vertices = null;
-    m_mesh.triangles = MountainMeshPrep.triangles;
+    mesh.triangles = MountainMeshPrep.triangles;
     MountainMeshPrep.triangles = null;
-    m_mesh.uv = MountainMeshPrep.uv;
+    mesh.uv = MountainMeshPrep.uv;
     MountainMeshPrep.uv = null;
-    m_mesh.uv2 = MountainMeshPrep.uv2;
+    mesh.uv2 = MountainMeshPrep.uv2;
     MountainMeshPrep.uv2 = null;
 
-    Color[] colors = new Color[m_mesh.vertices.Length];
+    Color[] colors = new Color[mesh.vertices.Length];
 
     for (int i = 0; i < colors.Length; ++i) {
       colors[i] = new Color(0.5f, 0.5f, 0.5f, 1.0f);
     }
 
-    m_mesh.RecalculateNormals();
+    mesh.RecalculateNormals();
     MountainMeshPrep.normals = null;
 
     GetComponent<Renderer>().enabled = true;
 
     if (AnimateMangling) {
 
-      Vector3[] originalVerts = m_mesh.vertices;
+      Vector3[] originalVerts = mesh.vertices;
       Vector3[] crunchedVerts = new Vector3[originalVerts.Length];
       // The new array is all zeros, so the mesh first collapses to the origin. Each 15-unit band,
       // going down, restores its vertices. Those still below are squashed to (0, y, 0).
-      m_mesh.vertices = crunchedVerts;
+      mesh.vertices = crunchedVerts;
       yield return null;
 
       /* Crunch the mesh */
@@ -555,7 +555,7 @@ public class MountainMeshMangler : MonoBehaviour {
           }
         }
         prevY = y;
-        m_mesh.vertices = crunchedVerts;
+        mesh.vertices = crunchedVerts;
         yield return null;
         y -= 15.0f;
       }
@@ -563,7 +563,7 @@ public class MountainMeshMangler : MonoBehaviour {
 
     // applyPerlin runs as its own coroutine. m_bProcessing is the only signal that it has
     // finished.
-    StartCoroutine(applyPerlin(m_mesh, 4, 4, 0.5f, PerlinBlendSecond));
+    StartCoroutine(applyPerlin(mesh, 4, 4, 0.5f, PerlinBlendSecond));
 
     while (m_bProcessing) {
       yield return null;
@@ -571,7 +571,7 @@ public class MountainMeshMangler : MonoBehaviour {
 
     print("Recalculating normals");
     yield return null;
-    m_mesh.RecalculateNormals();
+    mesh.RecalculateNormals();
     yield return null;
     print("Normal calculation complete");
     yield return null;
@@ -584,7 +584,7 @@ public class MountainMeshMangler : MonoBehaviour {
 
     /* Reveal mesh colors, so it looks like it's compressing */
     print("Revealing mesh colors");
-    Vector3[] verts = m_mesh.vertices;
+    Vector3[] verts = mesh.vertices;
     bool[] proc = new bool[verts.Length];
     float reveal = 0.0f;
     float lastY = bounds.max.y + 15;
@@ -653,28 +653,28 @@ public class MountainMeshMangler : MonoBehaviour {
       // The reveal advances 0.5 per scaled second of frame time, about 2 s in all when animated.
       reveal += Time.deltaTime * 0.5f;
       if (AnimateMangling) {
-        m_mesh.colors = colors;
+        mesh.colors = colors;
         MaterialProperties.SetMaterialFloat(MountainRenderer, MaterialProperties.MountainColorReveal, reveal);
         yield return null;
       }
 
     }
 
-    m_mesh.colors = colors;
+    mesh.colors = colors;
     reveal = 1.0f;
     MaterialProperties.SetMaterialFloat(MountainRenderer, MaterialProperties.MountainColorReveal, reveal);
 
     // Cached for SerializeStatic, which writes them at the end of this coroutine.
     m_meshVerts = verts;
-    m_meshTriangles = m_mesh.triangles;
-    m_meshNormals = m_mesh.normals;
+    m_meshTriangles = mesh.triangles;
+    m_meshNormals = mesh.normals;
     m_meshColors = colors;
-    m_meshUV = m_mesh.uv;
-    m_meshUV2 = m_mesh.uv2;
+    m_meshUV = mesh.uv;
+    m_meshUV2 = mesh.uv2;
 
     print("Apply mesh to mesh collider...");
     yield return null;
-    GetComponent<MeshCollider>().sharedMesh = m_mesh;
+    GetComponent<MeshCollider>().sharedMesh = mesh;
     yield return null;
     print("Mesh applied");
 
