@@ -622,27 +622,27 @@ public class MountainMeshMangler : MonoBehaviour {
           // normalised by the original top. Then it is (1 - gap)^4, e.g. a gap of 0.5 gives
           // 0.0625.
           if (verts[i].y > 0) {
-            float hm = originalBounds.max.y;
-            float vm = verts[i].y / hm;
-            float i0 = CoolStuff.Map(verts[i].x, bounds.min.x, bounds.max.x, 0, 1);
-            float j0 = CoolStuff.Map(verts[i].z, bounds.min.z, bounds.max.z, 0, 1);
-            float hd = topHeights.GetPixelBilinear(i0, j0).grayscale;
-            float vd = hd - vm;
-            if (vd > 0) {
-              color.a = Mathf.Pow(1 - vd, 4);
+            float top = originalBounds.max.y;
+            float height = verts[i].y / top;
+            float u = CoolStuff.Map(verts[i].x, bounds.min.x, bounds.max.x, 0, 1);
+            float v = CoolStuff.Map(verts[i].z, bounds.min.z, bounds.max.z, 0, 1);
+            float mapHeight = topHeights.GetPixelBilinear(u, v).grayscale;
+            float gap = mapHeight - height;
+            if (gap > 0) {
+              color.a = Mathf.Pow(1 - gap, 4);
             }
           }
           else {
             // Below zero the bottom map is used, with depth made positive. It is still normalised
             // by the original top height.
-            float hn = originalBounds.max.y;
-            float vn = -verts[i].y / hn;
-            float i1 = CoolStuff.Map(verts[i].x, bounds.min.x, bounds.max.x, 0, 1);
-            float j1 = CoolStuff.Map(verts[i].z, bounds.min.z, bounds.max.z, 0, 1);
-            float hdd = bottomHeights.GetPixelBilinear(i1, j1).grayscale;
-            float vdd = hdd - vn;
-            if (vdd > 0) {
-              color.a = Mathf.Pow(1 - vdd, 4);
+            float top = originalBounds.max.y;
+            float depth = -verts[i].y / top;
+            float u = CoolStuff.Map(verts[i].x, bounds.min.x, bounds.max.x, 0, 1);
+            float v = CoolStuff.Map(verts[i].z, bounds.min.z, bounds.max.z, 0, 1);
+            float mapDepth = bottomHeights.GetPixelBilinear(u, v).grayscale;
+            float gap = mapDepth - depth;
+            if (gap > 0) {
+              color.a = Mathf.Pow(1 - gap, 4);
             }
           }
 
